@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Input;
 
 using EasyStorage;
 
-using Element.Managers;
+using Managers;
 
 namespace Element
 {

@@ -1,4 +1,4 @@
-using Element.Managers;
+using Managers;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -1,6 +1,6 @@
 using System;
 
-using Element.Managers;
+using Managers;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
