@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using Managers;
+using Microsoft.Xna.Framework.Net;
+using Xunit;
+
+namespace Element.Tests
+{
+    // NetworkManager on the in-memory stand-in: "other" is a second machine's view of the session.
+    public class NetworkTests : IDisposable
+    {
+        readonly List<NetworkSession> others = new List<NetworkSession>();
+
+        public void Dispose()
+        {
+            NetworkManager.ShutdownNetwork();
+            others.ForEach(s => s.Dispose());
+        }
+
+        NetworkSession HostAndJoin()
+        {
+            Assert.True(NetworkManager.StartSession(NetworkManager.NST_SYSTEMLINK, 1, 4, 0, false, false));
+            NetworkSession other = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1, null)[0]);
+            others.Add(other);
+            return other;
+        }
+
+        [Fact]
+        public void HostsASessionThatOthersFind()
+        {
+            Assert.True(NetworkManager.StartSession(NetworkManager.NST_XBOXLIVE, 1, 4, 0, false, false));
+            Assert.True(NetworkManager.IsHost);
+            Assert.True(NetworkManager.LocalPlayer.IsLocal);
+            Assert.Single(NetworkManager.GetSessionList(NetworkSessionType.PlayerMatch, 1));
+            Assert.Empty(NetworkManager.GetSessionList(NetworkSessionType.SystemLink, 1));
+        }
+
+        [Fact]
+        public void JoinsAnotherMachinesSessionAndIsToldWhoJoined()
+        {
+            NetworkSession other = NetworkSession.Create(NetworkSessionType.SystemLink, 1, 4, 0, null);
+            others.Add(other);
+            NetworkManager.GetSessionList(NetworkSessionType.SystemLink, 1);
+            Assert.True(NetworkManager.JoinSession(0, null));
+            Assert.False(NetworkManager.IsHost);
+            var joined = new List<string>();
+            NetworkManager.RegisterJoinNotify((s, e) => joined.Add(e.Gamer.Gamertag));
+            NetworkManager.Update();
+            Assert.Equal(new[] { "Player 1", "Player 2" }, joined);
+            Assert.False(NetworkManager.GetGamerByName("Player 1").IsLocal);
+            Assert.Null(NetworkManager.GetGamerByName("Player 9"));
+        }
+
+        [Fact]
+        public void PacketsReachTheOtherMachineAndItsReaders()
+        {
+            NetworkSession other = HostAndJoin();
+            NetworkSession third = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1, null)[0]);
+            others.Add(third);
+
+            // to everyone, then to one gamer
+            NetworkManager.GetWriter().Write((byte)1);
+            NetworkManager.GetWriter().Write(42);
+            NetworkManager.SendPacket();
+            NetworkManager.GetWriter().Write((byte)2);
+            NetworkManager.SendPacket(SendDataOptions.Reliable, NetworkManager.GetGamerByName("Player 2"));
+            var reader = new PacketReader();
+            NetworkGamer sender;
+            other.LocalGamers[0].ReceiveData(reader, out sender);
+            Assert.Equal("Player 1", sender.Gamertag);
+            Assert.Equal(1, reader.ReadByte());
+            Assert.Equal(42, reader.ReadInt32());
+            other.LocalGamers[0].ReceiveData(reader, out sender);
+            Assert.Equal(2, reader.ReadByte());
+            third.LocalGamers[0].ReceiveData(reader, out sender);
+            Assert.Equal(1, reader.ReadByte());
+            Assert.False(third.LocalGamers[0].IsDataAvailable);
+
+            // an unregistered id is skipped, a registered one calls its reader
+            var got = new List<string>();
+            Assert.True(NetworkManager.RegisterReader(7, (pr, from) => got.Add(from.Gamertag + ":" + pr.ReadString())));
+            Assert.False(NetworkManager.RegisterReader(7, (pr, from) => { }));
+            var writer = new PacketWriter();
+            writer.Write((byte)9);
+            writer.Write("skipped");
+            other.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder);
+            writer.Write((byte)7);
+            writer.Write("hello");
+            other.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder);
+            NetworkManager.Update();
+            Assert.Equal(new[] { "Player 2:hello" }, got);
+        }
+
+        [Fact]
+        public void HostKicksARemoteGamer()
+        {
+            NetworkSession other = HostAndJoin();
+            var left = new List<string>();
+            NetworkManager.RegisterLeftNotify((s, e) => left.Add(e.Gamer.Gamertag));
+            Assert.False(NetworkManager.KickPlayer(null));
+            Assert.False(NetworkManager.KickPlayer(NetworkManager.LocalPlayer));
+            Assert.True(NetworkManager.KickPlayer(NetworkManager.GetGamerByName("Player 2")));
+            NetworkManager.Update();
+            Assert.Equal(new[] { "Player 2" }, left);
+            Assert.Equal(NetworkSessionState.Ended, other.SessionState);
+            Assert.False(NetworkManager.KickPlayer(NetworkManager.GetGamerByName("Player 2")));
+        }
+
+        [Fact]
+        public void StartsTheGameWhenAllAreReadyAndUnregisteredNotifiesStayQuiet()
+        {
+            NetworkSession other = HostAndJoin();
+            int started = 0, joined = 0;
+            NetworkManager.GameStartedNotify onStart = (s, e) => started++;
+            NetworkManager.JoinNotify onJoin = (s, e) => joined++;
+            NetworkManager.RegisterGameStartNotify(onStart);
+            NetworkManager.RegisterJoinNotify(onJoin);
+            NetworkManager.UnRegisterJoinNotify(onJoin);
+            Assert.False(NetworkManager.AllReady);
+            NetworkManager.LocalPlayer.IsReady = true;
+            other.LocalGamers[0].IsReady = true;
+            Assert.True(NetworkManager.AllReady);
+            Assert.True(NetworkManager.StartGame());
+            NetworkManager.Update();
+            Assert.Equal(1, started);
+            Assert.Equal(0, joined);
+            NetworkManager.UnRegisterGameStartNotify(onStart);
+            NetworkManager.StartGame();
+            NetworkManager.Update();
+            Assert.Equal(1, started);
+        }
+
+        [Fact]
+        public void ShutdownEndsTheSessionAndForgetsTheReaders()
+        {
+            NetworkSession other = HostAndJoin();
+            Assert.True(NetworkManager.RegisterReader(3, (pr, from) => { }));
+            NetworkManager.ShutdownNetwork();
+            Assert.Equal(NetworkSessionState.Ended, other.SessionState);
+            Assert.Empty(NetworkManager.GetSessionList(NetworkSessionType.SystemLink, 1));
+            Assert.False(NetworkManager.IsHost);
+            Assert.True(NetworkManager.StartSession(NetworkManager.NST_SYSTEMLINK, 1, 4, 0, false, false));
+            Assert.True(NetworkManager.RegisterReader(3, (pr, from) => { }));
+        }
+
+        [Fact]
+        public void RefusesWhatItCannotDo()
+        {
+            Assert.False(NetworkManager.StartSession(5, 1, 4, 0, false, false));
+            Assert.True(NetworkManager.StartSession(NetworkManager.NST_SYSTEMLINK, 1, 4, 0, false, false));
+            Assert.False(NetworkManager.StartSession(NetworkManager.NST_SYSTEMLINK, 1, 4, 0, false, false));
+            NetworkManager.ShutdownNetwork();
+
+            // once the host has left, sending drops the ended session
+            NetworkSession other = NetworkSession.Create(NetworkSessionType.SystemLink, 1, 4, 0, null);
+            NetworkManager.GetSessionList(NetworkSessionType.SystemLink, 1);
+            Assert.True(NetworkManager.JoinSession(NetworkManager.GetSessionList(NetworkSessionType.SystemLink, 1)[0], null));
+            other.Dispose();
+            NetworkManager.SendPacket();
+            Assert.Null(NetworkManager.LocalPlayer);
+        }
+    }
+}
