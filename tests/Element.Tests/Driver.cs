@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -25,6 +29,8 @@ namespace Element.Tests
         static Driver()
         {
             // The save device's files go to a folder of the test run's own.
+            if (Environment.GetEnvironmentVariable("XDG_DATA_HOME")?.Contains("element-tests-") == true)
+                return;
             string data = Path.Combine(Path.GetTempPath(), "element-tests-" + Environment.ProcessId);
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
@@ -81,11 +87,25 @@ namespace Element.Tests
         /// <summary>The screen of that type if it is the active one, else null.</summary>
         public T Active<T>() where T : Screen
         {
-            return On(() => ScreenManager.GetScreen(typeof(T)) is T s && s.IsActive ? s : null);
+            return On(() => Field<List<Screen>>(typeof(ScreenManager), "Screens").OfType<T>().FirstOrDefault(s => s.IsActive));
         }
 
-        public static void Run(Game game, Action<Driver> script)
+        /// <summary>Set in the child process that runs one test's Game (see Program).</summary>
+        public static bool InChild;
+
+        /// <summary>
+        /// Runs the calling test in a process of its own (a Game per process: NOTES.md), where makeGame's
+        /// Game runs its loop with the script beside it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Run(Func<Game> makeGame, Action<Driver> script)
         {
+            if (!InChild)
+            {
+                RunChild(new StackFrame(1).GetMethod());
+                return;
+            }
+            Game game = makeGame();
             Driver driver = new Driver(game);
             game.Components.Add(driver);
             Exception failure = null;
@@ -109,9 +129,28 @@ namespace Element.Tests
         }
 
         /// <summary>Runs the program's own game, as Program.Main starts it.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RunElement(Action<Driver> script)
         {
-            Run(new ElementGame(), script);
+            if (!InChild)
+                RunChild(new StackFrame(1).GetMethod());
+            else
+                Run(() => new ElementGame(), script);
+        }
+
+        static void RunChild(MethodBase test)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (string arg in new[] { typeof(Driver).Assembly.Location, test.DeclaringType.FullName, test.Name })
+                start.ArgumentList.Add(arg);
+            using (Process child = Process.Start(start))
+            {
+                Task<string> output = child.StandardOutput.ReadToEndAsync(), errors = child.StandardError.ReadToEndAsync();
+                if (!child.WaitForExit(240000))
+                    child.Kill(true);
+                child.WaitForExit();
+                Xunit.Assert.True(child.ExitCode == 0, test.Name + " failed in its process:\n" + output.Result + errors.Result);
+            }
         }
 
         /// <summary>From the program's start to "Press Start", then Start, then the menu (through the Adjust screen).</summary>

@@ -1,13 +1,25 @@
 using System;
+using System.Reflection;
 
 namespace Element.Tests
 {
     static class Program
     {
-        // Runs one Game as the first of a process of its own (see ProgramTests).
+        // Runs one test (args: its class and method) in this process of its own: see Driver.Run.
         static int Main(string[] args)
         {
-            return args.Length > 0 && args[0] == "crash" ? ProgramTests.CrashScreen() : 2;
+            Driver.InChild = true;
+            Type type = typeof(Program).Assembly.GetType(args[0]);
+            try
+            {
+                type.GetMethod(args[1]).Invoke(Activator.CreateInstance(type), null);
+                return 0;
+            }
+            catch (TargetInvocationException e)
+            {
+                Console.Error.WriteLine(e.InnerException);
+                return 1;
+            }
         }
     }
 }

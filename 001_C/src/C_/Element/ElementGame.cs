@@ -94,7 +94,10 @@ namespace Element
         {
             if (inputManager.GPIsPressed(PlayerIndex.One, Buttons.LeftStick) &&
                 inputManager.GPIsPressed(PlayerIndex.One, Buttons.RightStick) &&
-                inputManager.GPIsPressed(PlayerIndex.One, Buttons.LeftShoulder))
+                inputManager.GPIsPressed(PlayerIndex.One, Buttons.LeftShoulder) &&
+                !(inputManager.GPWasPressed(PlayerIndex.One, Buttons.LeftStick) &&
+                inputManager.GPWasPressed(PlayerIndex.One, Buttons.RightStick) &&
+                inputManager.GPWasPressed(PlayerIndex.One, Buttons.LeftShoulder)))
                 {
                     GameGlobals.DebugOn = !GameGlobals.DebugOn;
                 }

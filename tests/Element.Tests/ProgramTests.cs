@@ -1,7 +1,0 @@
-namespace Element.Tests
-{
-    public class ProgramTests
-    {
-        public static int CrashScreen() { return 0; }
-    }
-}
