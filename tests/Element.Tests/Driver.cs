@@ -87,7 +87,13 @@ namespace Element.Tests
         /// <summary>The screen of that type if it is the active one, else null.</summary>
         public T Active<T>() where T : Screen
         {
-            return On(() => Field<List<Screen>>(typeof(ScreenManager), "Screens").OfType<T>().FirstOrDefault(s => s.IsActive));
+            return On(() => Find<T>().FirstOrDefault(s => s.IsActive));
+        }
+
+        /// <summary>The ScreenManager's screens of that type.</summary>
+        public static IEnumerable<T> Find<T>() where T : Screen
+        {
+            return Field<List<Screen>>(typeof(ScreenManager), "Screens").OfType<T>().ToList();
         }
 
         /// <summary>Set in the child process that runs one test's Game (see Program).</summary>

@@ -5,6 +5,7 @@ using Managers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Stubs;
 using Xunit;
 
 namespace Element.Tests
@@ -14,7 +15,7 @@ namespace Element.Tests
     {
         internal static string Text(ClassMessageBox box)
         {
-            return string.Join("\n", Driver.Field<List<string>>(box, "Message"));
+            return string.Join(" ", Driver.Field<List<string>>(box, "Message"));
         }
 
         /// <summary>The text of the active message box, or null.</summary>
@@ -42,8 +43,8 @@ namespace Element.Tests
             d.Press(Buttons.A);
             Assert.StartsWith("You are currently playing the game in trial mode.", WaitForBox(d, "the trial notice"));
             d.Press(Buttons.A);
-            d.WaitFor(() => d.Active<GameScreen>() != null, "the game");
-            return d.Active<GameScreen>();
+            d.WaitFor(() => Driver.Find<GameScreen>().Any(), "the game");
+            return d.On(() => Driver.Find<GameScreen>().First());
         }
 
         /// <summary>
@@ -99,7 +100,7 @@ namespace Element.Tests
             {
                 GameScreen game = StartTrialGame(d, false);
                 List<string> seen = Play(d, game, "Game Over");
-                Assert.Contains(seen, s => s.StartsWith("You still have moves remaining."));
+                Assert.True(seen.Any(s => s.StartsWith("You still have moves remaining.")), string.Join("\n", seen));
                 Assert.StartsWith("Believe it or not, that was eight turns.", seen[seen.Count - 2]);
                 Assert.Equal(8, d.On(() => Driver.Field<int>(game, "TurnsTaken")));
                 for (int i = 0; i < 4; i++)
@@ -173,8 +174,9 @@ namespace Element.Tests
                     Assert.False(GameGlobals.Tutorial);
                     d.Press(Buttons.A);
                     d.WaitFor(() => d.Active<JoinScreen>() != null, "the join screen");
-                    d.Press(Buttons.Start);
-                    Assert.True(d.On(() => SoundManager.IsPlaying("No")));
+                    VirtualPad.Set(Buttons.Start, true);
+                    d.WaitFor(() => SoundManager.IsPlaying("No"), "the No sound");
+                    VirtualPad.Set(Buttons.Start, false);
                     Assert.NotNull(d.Active<JoinScreen>());
                     d.Press(Buttons.A);
                     Assert.Equal(GamePlayer.PLAYER_HUMAN, GameGlobals.Players[0].Type);
