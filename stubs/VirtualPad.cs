@@ -80,7 +80,7 @@ namespace Stubs
             Press(ms, Array.ConvertAll(parts[0].Split('+'), s => Enum.Parse<Buttons>(s)));
         }
 
-        internal static void Follow(string file)
+        internal static void Follow(string file, long from)
         {
             // Wait until MonoGame has loaded SDL and started it, so that this is the same library.
             while (!File.ReadAllText("/proc/self/maps").Contains("libSDL2") || !SdlReady)
@@ -90,7 +90,7 @@ namespace Stubs
                 File.WriteAllText(file, "");
             using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
-                reader.BaseStream.Seek(0, SeekOrigin.End);
+                reader.BaseStream.Seek(from, SeekOrigin.Begin);
                 string pending = "";
                 while (true)
                 {
@@ -121,6 +121,7 @@ internal class StartupHook
         string file = Environment.GetEnvironmentVariable("VIRTUAL_PAD");
         if (string.IsNullOrEmpty(file))
             return;
-        new System.Threading.Thread(() => Stubs.VirtualPad.Follow(file)) { IsBackground = true }.Start();
+        long from = File.Exists(file) ? new FileInfo(file).Length : 0;     // lines appended from the start on
+        new System.Threading.Thread(() => Stubs.VirtualPad.Follow(file, from)) { IsBackground = true }.Start();
     }
 }
