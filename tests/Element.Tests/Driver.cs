@@ -174,8 +174,10 @@ namespace Element.Tests
         public static T Field<T>(object owner, string name)
         {
             Type type = owner as Type ?? owner.GetType();
-            return (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-                .GetValue(owner is Type ? null : owner);
+            FieldInfo field;
+            while ((field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)) == null)
+                type = type.BaseType;
+            return (T)field.GetValue(owner is Type ? null : owner);
         }
 
         public static object Call(object owner, string name, params object[] args)

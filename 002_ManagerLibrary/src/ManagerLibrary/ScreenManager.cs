@@ -288,6 +288,8 @@ namespace Managers
                 screen.Dispose();
                 RemoveScreen(screen);
             }
+            Screens.RemoveAll(ToRemove.Contains);
+            ToRemove.Clear();
 
             InUpdate = false;
         }

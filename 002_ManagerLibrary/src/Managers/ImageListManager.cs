@@ -81,8 +81,8 @@ namespace Managers
             x = x * ImageWidth;
             y = y * ImageHeight;
             Rectangle drawFrom = new Rectangle(x, y, ImageWidth, ImageHeight);
-            int nextX = ImageWidth - (int)newSize.X;
-            int nextY = ImageHeight - ((int)newSize.Y);
+            int nextX = (ImageWidth - (int)newSize.X) / 2;
+            int nextY = (ImageHeight - ((int)newSize.Y)) / 2;
             Rectangle drawTo = new Rectangle((int)Pos.X + nextX, (int)Pos.Y + nextY, (int)newSize.X, (int)newSize.Y);
             spriteBatch.Draw(Image, drawTo, drawFrom, Color.White);
 
