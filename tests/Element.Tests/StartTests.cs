@@ -49,9 +49,11 @@ namespace Element.Tests
         [Fact]
         public void AdjustScreenComesFirstOnceAndItsBorderIsKept()
         {
-            new IsolatedStorageSaveDevice().Delete(GameData.IsolatedContainerName, "Adjust");
             Driver.RunElement(d =>
             {
+                var storage = new IsolatedStorageSaveDevice();
+                if (storage.FileExists(GameData.IsolatedContainerName, "Adjust"))
+                    storage.Delete(GameData.IsolatedContainerName, "Adjust");
                 d.WaitFor(() => d.Active<StartScreen>() != null, "Press Start");
                 d.On(() => GameGlobals.Adjust = 0);
                 d.Press(Buttons.Start);
