@@ -11,12 +11,12 @@ using Microsoft.Xna.Framework.GamerServices;
 
 namespace Microsoft.Xna.Framework.Net
 {
-    public enum NetworkSessionType { Local, SystemLink, PlayerMatch, Ranked }
+    public enum NetworkSessionType { SystemLink, PlayerMatch }
 
-    public enum NetworkSessionState { Creating, Lobby, Playing, Ended }
+    public enum NetworkSessionState { Lobby, Playing, Ended }
 
     [Flags]
-    public enum SendDataOptions { None = 0, Reliable = 1, InOrder = 2, ReliableInOrder = 3, Chat = 4 }
+    public enum SendDataOptions { None = 0, Reliable = 1, InOrder = 2 }
 
     public class PacketWriter : BinaryWriter
     {

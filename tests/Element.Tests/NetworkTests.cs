@@ -83,10 +83,10 @@ namespace Element.Tests
             var writer = new PacketWriter();
             writer.Write((byte)9);
             writer.Write("skipped");
-            other.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder);
+            other.LocalGamers[0].SendData(writer, SendDataOptions.Reliable | SendDataOptions.InOrder);
             writer.Write((byte)7);
             writer.Write("hello");
-            other.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder);
+            other.LocalGamers[0].SendData(writer, SendDataOptions.Reliable | SendDataOptions.InOrder);
             NetworkManager.Update();
             Assert.Equal(new[] { "Player 2:hello" }, got);
         }

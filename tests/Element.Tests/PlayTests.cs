@@ -52,7 +52,7 @@ namespace Element.Tests
         /// taken) and ends each turn with B and then OK; every other message box is answered with A.
         /// Stops at the first box whose text starts with stopAt, and hands back every box's text.
         /// </summary>
-        static List<string> Play(Driver d, GameScreen game, string stopAt)
+        static List<string> Play(Driver d, GameScreen game, string stopAt, bool stopAtTurn = false)
         {
             var seen = new List<string>();
             while (true)
@@ -86,6 +86,8 @@ namespace Element.Tests
                         Assert.Equal(before.Y, after.Y);
                     }
                 }
+                else if (state == GameScreen.STATE_PLAYERTURN && stopAtTurn)
+                    return seen;
                 else if (state == GameScreen.STATE_PLAYERTURN)
                     d.Press(Buttons.B);
                 else
@@ -111,6 +113,51 @@ namespace Element.Tests
                 }
                 d.Press(Buttons.A);
                 d.WaitFor(() => d.Active<MainMenu>() != null, "the menu");
+            });
+        }
+
+        [Fact]
+        public void ThePadPicksTakesMovesAndPutsBackAToken()
+        {
+            Driver.RunElement(d =>
+            {
+                GameScreen game = StartTrialGame(d, false);
+                Play(d, game, "Game Over", true);
+                GamePlayer me = GameGlobals.Players[(int)GameGlobals.ControllingPlayer];
+                int State() => d.On(() => Driver.Field<int>(game, "State"));
+                int Token() => d.On(() => Driver.Field<int>(game, "currentToken"));
+                d.WaitFor(() => me.SelectPos == me.PlayerPos[Driver.Field<int>(game, "currentToken")], "a token picked");
+                int first = Token();
+                d.Press(Buttons.DPadRight);
+                Assert.NotEqual(first, Token());
+                Assert.Equal(me.PlayerPos[Token()], me.SelectPos);
+
+                Vector2 Take()
+                {
+                    Vector2 start = d.On(() => me.PlayerPos[Driver.Field<int>(game, "currentToken")]);
+                    d.Press(Buttons.A);
+                    Assert.Equal(GameScreen.STATE_PLAYERMOVE, State());
+                    foreach (Buttons b in new[] { Buttons.DPadRight, Buttons.DPadLeft, Buttons.DPadDown, Buttons.DPadUp })
+                    {
+                        d.Press(b);
+                        if (me.Moves < 4)
+                            break;
+                    }
+                    Assert.NotEqual(start, d.On(() => me.PlayerPos[Driver.Field<int>(game, "currentToken")]));
+                    return start;
+                }
+                Vector2 from = Take();
+                d.Press(Buttons.B);                          // puts it back
+                Assert.Equal(GameScreen.STATE_PLAYERTURN, State());
+                Assert.Equal(4, me.Moves);
+                Assert.Equal(from, me.PlayerPos[Token()]);
+
+                Take();
+                Vector2 to = me.PlayerPos[Token()];
+                d.Press(Buttons.A);                          // completes the move
+                Assert.Equal(GameScreen.STATE_PLAYERTURN, State());
+                Assert.Equal(to, me.SelectPos);
+                Assert.InRange(me.Moves, 0, 3);
             });
         }
 
