@@ -103,6 +103,8 @@ namespace Microsoft.Xna.Framework.Net
         public void SendData(PacketWriter data, SendDataOptions options)
         {
             byte[] bytes = data.TakeData();
+            if (Session.SessionState == NetworkSessionState.Ended)
+                return;                         // a machine out of the session reaches nobody
             foreach (NetworkSession view in Session.Machines)
                 if (view != Session)
                     view.LocalGamers[0].inbox.Enqueue(new KeyValuePair<byte[], LocalNetworkGamer>(bytes, this));
@@ -111,7 +113,9 @@ namespace Microsoft.Xna.Framework.Net
         /// <summary>Sends the writer's data to one gamer; the writer is empty again.</summary>
         public void SendData(PacketWriter data, SendDataOptions options, NetworkGamer recipient)
         {
-            recipient.Real.inbox.Enqueue(new KeyValuePair<byte[], LocalNetworkGamer>(data.TakeData(), this));
+            byte[] bytes = data.TakeData();
+            if (Session.SessionState != NetworkSessionState.Ended)
+                recipient.Real.inbox.Enqueue(new KeyValuePair<byte[], LocalNetworkGamer>(bytes, this));
         }
 
         /// <summary>Hands out the next packet: the reader at its start, and who sent it.</summary>
@@ -165,7 +169,9 @@ namespace Microsoft.Xna.Framework.Net
             SessionState = state;
             foreach (NetworkSession view in machines)
                 AddGamer(view.localGamers[0]);
-            LocalNetworkGamer me = new LocalNetworkGamer(this, "Player " + (machines.Count + 1));
+            // the lowest number that no machine in the session goes by
+            int number = Enumerable.Range(1, machines.Count + 1).First(n => machines.All(v => v.localGamers[0].Gamertag != "Player " + n));
+            LocalNetworkGamer me = new LocalNetworkGamer(this, "Player " + number);
             localGamers.Add(me);
             machines.Add(this);
             foreach (NetworkSession view in machines)
@@ -204,6 +210,8 @@ namespace Microsoft.Xna.Framework.Net
         public static NetworkSession Create(NetworkSessionType sessionType, int maxLocalGamers, int maxGamers,
             int privateGamerSlots, object sessionProperties)
         {
+            if (maxLocalGamers < 1 || maxGamers < 2 || maxGamers > 31 || privateGamerSlots < 0 || privateGamerSlots > maxGamers)
+                throw new ArgumentOutOfRangeException(null, "A session needs a local gamer, 2 to 31 gamers and at most as many private slots.");
             NetworkSession session = new NetworkSession(sessionType, maxGamers, new List<NetworkSession>(),
                 NetworkSessionState.Lobby);
             Hosted.Add(session);
@@ -244,6 +252,8 @@ namespace Microsoft.Xna.Framework.Net
 
         public void StartGame()
         {
+            if (!isHost || SessionState != NetworkSessionState.Lobby)
+                throw new InvalidOperationException("Only the host starts the game, from the lobby.");
             foreach (NetworkSession view in Machines)
             {
                 view.SessionState = NetworkSessionState.Playing;

@@ -2,8 +2,8 @@
 // reports as a connected pad on PlayerIndex.One. Tests call VirtualPad directly once the Game exists;
 // a run of the real program gets it through the .NET startup hook below (DOTNET_STARTUP_HOOKS=Stubs.dll):
 // when VIRTUAL_PAD names a file, each line appended to it presses the buttons it names together for a
-// short moment ("A", "LeftStick+RightStick+LeftShoulder"), holds them ("RightShoulder 1000" ms) or
-// waits ("wait 500").
+// short moment once the game has seen them ("A", "LeftStick+RightStick+LeftShoulder"), holds them
+// ("RightShoulder 1000" ms) or waits ("wait 500").
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -20,6 +20,7 @@ namespace Stubs
         [DllImport(Sdl)] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
         [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
         [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+        [DllImport(Sdl)] static extern byte SDL_JoystickGetButton(IntPtr joystick, int button);
 
         // SDL's game controller button numbers, in the order of SDL_GameControllerButton
         static readonly Buttons[] ButtonOrder = {
@@ -54,15 +55,29 @@ namespace Stubs
             SDL_JoystickSetVirtualAxis(joystick, axis, value);
         }
 
-        /// <summary>Presses the buttons together, holds them, and lets them go (blocks the caller).</summary>
+        /// <summary>
+        /// Presses the buttons together, holds them the milliseconds longer, and lets them go (blocks the
+        /// caller). SDL takes the pad's state in when the game's loop polls it, before the frame's update:
+        /// so once SDL reports the buttons down, and again up, the game has run a whole update that saw it.
+        /// </summary>
         public static void Press(int milliseconds, params Buttons[] buttons)
         {
-            foreach (Buttons b in buttons)
-                Set(b, true);
+            SetSeen(buttons, true);
             Thread.Sleep(milliseconds);
+            SetSeen(buttons, false);
+        }
+
+        static void SetSeen(Buttons[] buttons, bool down)
+        {
             foreach (Buttons b in buttons)
-                Set(b, false);
-            Thread.Sleep(PressMilliseconds);
+                Set(b, down);
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (!Array.TrueForAll(buttons, b => SDL_JoystickGetButton(joystick, Array.IndexOf(ButtonOrder, b)) == (down ? 1 : 0)))
+            {
+                if (DateTime.Now > end)
+                    throw new TimeoutException("the game's loop did not take the pad's buttons in");
+                Thread.Sleep(5);
+            }
         }
 
         /// <summary>One line of the VIRTUAL_PAD file: "A", "A+B", "RightShoulder 1000" or "wait 500".</summary>

@@ -22,7 +22,7 @@ namespace Element.Tests
     /// Runs a Game's own loop (Game.Run) on the test's thread and a script on another; the script
     /// presses the stand-in pad's buttons and reads the game's state between frames (On).
     /// </summary>
-    sealed class Driver : GameComponent
+    sealed class Driver : DrawableGameComponent
     {
         readonly ConcurrentQueue<Action> work = new ConcurrentQueue<Action>();
 
@@ -39,10 +39,26 @@ namespace Element.Tests
         Driver(Game game) : base(game) { }
 
         Thread gameThread;
+        TimeSpan now;       // the game's time at its latest update
+        volatile int draws;
+
+        /// <summary>Counts the frames: a frame's draw follows its updates, and SDL's poll comes before them.</summary>
+        public override void Draw(GameTime gameTime)
+        {
+            draws++;
+        }
+
+        /// <summary>Waits until the game has run a whole update that began after this call.</summary>
+        public void Frame()
+        {
+            int from = draws;
+            WaitFor(() => draws >= from + 2, "two frames");
+        }
 
         public override void Update(GameTime gameTime)
         {
             gameThread = Thread.CurrentThread;
+            now = gameTime.TotalGameTime;
             while (work.TryDequeue(out Action action))
                 action();
         }
@@ -79,9 +95,27 @@ namespace Element.Tests
             }
         }
 
+        /// <summary>
+        /// Presses the buttons together and lets them go, each until the game has run a whole update that
+        /// saw it and 150 ms of the game's time have passed (the board takes an input each 250 ms).
+        /// </summary>
         public void Press(params Buttons[] buttons)
         {
-            VirtualPad.Press(VirtualPad.PressMilliseconds, buttons);
+            Hold(buttons, true);
+            Hold(buttons, false);
+        }
+
+        void Hold(Buttons[] buttons, bool down)
+        {
+            foreach (Buttons b in buttons)
+                VirtualPad.Set(b, down);
+            TimeSpan? seen = null;
+            WaitFor(() =>
+            {
+                if (seen == null && buttons.All(b => GamePad.GetState(PlayerIndex.One).IsButtonDown(b) == down))
+                    seen = now;
+                return now - seen >= TimeSpan.FromMilliseconds(VirtualPad.PressMilliseconds);
+            }, "the game to see the pad's buttons");
         }
 
         /// <summary>The screen of that type if it is the active one, else null.</summary>

@@ -304,23 +304,34 @@ namespace Element.Tests
         [Fact]
         public void SoundsPlayByNameOrNumberAndStop()
         {
-            Driver.Run(() => new LibraryGame(), d => d.On(() =>
+            Driver.Run(() => new LibraryGame(), d =>
             {
-                SoundManager.AddSound("Sounds/No", "No", 50);
-                SoundManager.AddSound("Sounds/Select", 7, "Select", 100);
-                SoundManager.PlaySound("No");
-                Assert.True(SoundManager.IsPlaying("No"));
-                SoundManager.StopSound("No");
-                Assert.False(SoundManager.IsPlaying("No"));
-                SoundManager.PlaySound(7);
-                Assert.True(SoundManager.IsPlaying("Select") && SoundManager.IsPlaying(7));
-                SoundManager.PlaySound("No");
-                SoundManager.StopAll();
-                Assert.False(SoundManager.IsPlaying("No") || SoundManager.IsPlaying(7));
-                SoundManager.PlaySound("Select");
-                SoundManager.Shutdown();
-                Assert.Throws<ObjectDisposedException>(() => SoundManager.PlaySound("Select"));
-            }));
+                d.On(() =>
+                {
+                    SoundManager.AddSound("Sounds/No", "No", 50);
+                    SoundManager.AddSound("Sounds/Select", 7, "Select", 100);
+                    SoundManager.PlaySound("No");
+                    Assert.True(SoundManager.IsPlaying("No"));
+                    SoundManager.StopSound("No");
+                    Assert.False(SoundManager.IsPlaying("No"));
+                    SoundManager.PlaySound(7);
+                    Assert.True(SoundManager.IsPlaying("Select") && SoundManager.IsPlaying(7));
+                    SoundManager.PlaySound("No");
+                    SoundManager.StopAll();
+                    Assert.False(SoundManager.IsPlaying("No") || SoundManager.IsPlaying(7));
+                    SoundManager.PlaySound("No", true);
+                    SoundManager.PlaySound(7, true);
+                });
+                Thread.Sleep(700);                          // the sounds last 200 ms: these loop
+                d.On(() =>
+                {
+                    Assert.True(SoundManager.IsPlaying("No") && SoundManager.IsPlaying(7));
+                    SoundManager.StopAll();
+                    SoundManager.PlaySound("Select");
+                    SoundManager.Shutdown();
+                    Assert.Throws<ObjectDisposedException>(() => SoundManager.PlaySound("Select"));
+                });
+            });
         }
 
         [Fact]
@@ -376,7 +387,7 @@ namespace Element.Tests
                 void Step(Action change)
                 {
                     change();
-                    Thread.Sleep(100);
+                    d.Frame();
                     d.On(input.Update);
                 }
 
@@ -453,7 +464,15 @@ namespace Element.Tests
                 Assert.Equal(Matrix.CreateLookAt(Camera.Position, Camera.Position + Vector3.Transform(Vector3.Forward,
                     Matrix.CreateRotationX(Camera.XRot)), Vector3.Transform(Vector3.Up, Matrix.CreateRotationX(Camera.XRot))), Camera.ViewMatrix);
                 Assert.Equal(1280f / 720f, Camera.ProjMatrix.M22 / Camera.ProjMatrix.M11, 3);
-                Assert.Equal(10, moved);
+
+                // after a turn, the camera moves the way it looks, and sideways on its own level
+                Camera.RotateLeft(MathHelper.PiOver2);
+                Vector3 from = Camera.Position, look = Matrix.Invert(Camera.ViewMatrix).Forward;
+                Camera.MoveForward(10);
+                Assert.True(Vector3.Distance(from + 10 * look, Camera.Position) < 0.01f, Camera.Position.ToString());
+                Camera.MoveRight(10);
+                Assert.Equal(from.Y + 10 * look.Y, Camera.Y, 3);
+                Assert.Equal(13, moved);
             }));
         }
 

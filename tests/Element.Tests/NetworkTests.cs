@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Managers;
 using Microsoft.Xna.Framework.Net;
 using Xunit;
@@ -49,6 +50,11 @@ namespace Element.Tests
             Assert.Equal(new[] { "Player 1", "Player 2" }, joined);
             Assert.False(NetworkManager.GetGamerByName("Player 1").IsLocal);
             Assert.Null(NetworkManager.GetGamerByName("Player 9"));
+
+            // only the host starts the game
+            Assert.False(NetworkManager.StartGame());
+            Assert.IsType<InvalidOperationException>(NetworkManager.LastException);
+            Assert.Equal(NetworkSessionState.Lobby, other.SessionState);
         }
 
         [Fact]
@@ -95,6 +101,7 @@ namespace Element.Tests
         public void HostKicksARemoteGamer()
         {
             NetworkSession other = HostAndJoin();
+            others.Add(NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1, null)[0]));
             var left = new List<string>();
             NetworkManager.RegisterLeftNotify((s, e) => left.Add(e.Gamer.Gamertag));
             Assert.False(NetworkManager.KickPlayer(null));
@@ -104,16 +111,34 @@ namespace Element.Tests
             Assert.Equal(new[] { "Player 2" }, left);
             Assert.Equal(NetworkSessionState.Ended, other.SessionState);
             Assert.False(NetworkManager.KickPlayer(NetworkManager.GetGamerByName("Player 2")));
+
+            // the kicked machine reaches nobody
+            var got = new List<string>();
+            NetworkManager.RegisterReader(7, (pr, from) => got.Add(from.Gamertag));
+            var writer = new PacketWriter();
+            writer.Write((byte)7);
+            other.LocalGamers[0].SendData(writer, SendDataOptions.Reliable);
+            writer.Write((byte)7);
+            other.LocalGamers[0].SendData(writer, SendDataOptions.Reliable, NetworkManager.LocalPlayer);
+            NetworkManager.Update();
+            Assert.Empty(got);
+
+            // the next machine to join goes by a name of its own
+            NetworkSession next = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1, null)[0]);
+            others.Add(next);
+            Assert.Equal(3, next.AllGamers.Select(g => g.Gamertag).Distinct().Count());
         }
 
         [Fact]
         public void StartsTheGameWhenAllAreReadyAndUnregisteredNotifiesStayQuiet()
         {
             NetworkSession other = HostAndJoin();
-            int started = 0, joined = 0;
-            NetworkManager.GameStartedNotify onStart = (s, e) => started++;
+            int started = 0, joined = 0, unregistered = 0;
+            NetworkManager.GameStartedNotify onStart = (s, e) => started++, offStart = (s, e) => unregistered++;
             NetworkManager.JoinNotify onJoin = (s, e) => joined++;
             NetworkManager.RegisterGameStartNotify(onStart);
+            NetworkManager.RegisterGameStartNotify(offStart);
+            NetworkManager.UnRegisterGameStartNotify(offStart);
             NetworkManager.RegisterJoinNotify(onJoin);
             NetworkManager.UnRegisterJoinNotify(onJoin);
             Assert.False(NetworkManager.AllReady);
@@ -123,9 +148,11 @@ namespace Element.Tests
             Assert.True(NetworkManager.StartGame());
             NetworkManager.Update();
             Assert.Equal(1, started);
-            Assert.Equal(0, joined);
-            NetworkManager.UnRegisterGameStartNotify(onStart);
-            NetworkManager.StartGame();
+            Assert.Equal(0, joined + unregistered);
+
+            // once started, the game can't start again
+            Assert.False(NetworkManager.StartGame());
+            Assert.IsType<InvalidOperationException>(NetworkManager.LastException);
             NetworkManager.Update();
             Assert.Equal(1, started);
         }
@@ -147,6 +174,11 @@ namespace Element.Tests
         public void RefusesWhatItCannotDo()
         {
             Assert.False(NetworkManager.StartSession(5, 1, 4, 0, false, false));
+            foreach (int[] sizes in new[] { new[] { 0, 1, 0 }, new[] { 1, 4, 5 } })
+            {
+                Assert.False(NetworkManager.StartSession(NetworkManager.NST_SYSTEMLINK, sizes[0], sizes[1], sizes[2], false, false));
+                Assert.IsType<ArgumentOutOfRangeException>(NetworkManager.LastException);
+            }
             Assert.True(NetworkManager.StartSession(NetworkManager.NST_SYSTEMLINK, 1, 4, 0, false, false));
             Assert.False(NetworkManager.StartSession(NetworkManager.NST_SYSTEMLINK, 1, 4, 0, false, false));
             NetworkManager.ShutdownNetwork();

@@ -107,6 +107,7 @@ namespace Managers
             // Get the object
             SoundEffectInstance obj = Sounds[name];
 
+            obj.IsLooped = Loop;
             obj.Play();
         }
 
@@ -129,6 +130,7 @@ namespace Managers
             // Get the object
             SoundEffectInstance obj = SoundsInt[Num];
 
+            obj.IsLooped = Loop;
             obj.Play();
         }
 

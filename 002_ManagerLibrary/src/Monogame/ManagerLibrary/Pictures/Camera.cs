@@ -123,7 +123,7 @@ namespace Managers
         {
             get
             {
-                return Matrix.CreateRotationY(rotation.Y) * Matrix.CreateRotationX(Rotation.X);
+                return Matrix.CreateRotationX(Rotation.X) * Matrix.CreateRotationY(rotation.Y);
             }
         }
 
@@ -278,7 +278,7 @@ namespace Managers
         /// <param name="distance">Amount the position will move</param>
         public static void MoveRight(float distance)
         {
-            Matrix rotMat = Matrix.CreateRotationY(rotation.Y) * Matrix.CreateRotationX(Rotation.X);
+            Matrix rotMat = Matrix.CreateRotationX(Rotation.X) * Matrix.CreateRotationY(rotation.Y);
             Vector3 vect = Vector3.Right;
             Vector3 moveVect;
             moveVect = Vector3.Transform(vect, rotMat);
@@ -293,7 +293,7 @@ namespace Managers
         /// <param name="distance">Amount the position will move</param>
         public static void MoveLeft(float distance)
         {
-            Matrix rotMat = Matrix.CreateRotationY(rotation.Y) * Matrix.CreateRotationX(Rotation.X);
+            Matrix rotMat = Matrix.CreateRotationX(Rotation.X) * Matrix.CreateRotationY(rotation.Y);
             Vector3 vect = Vector3.Left;
             Vector3 moveVect;
             moveVect = Vector3.Transform(vect, rotMat);
@@ -308,7 +308,7 @@ namespace Managers
         /// <param name="distance">Amount the position will move</param>
         public static void MoveForward(float distance)
         {
-            Matrix rotMat = Matrix.CreateRotationY(rotation.Y) * Matrix.CreateRotationX(Rotation.X);
+            Matrix rotMat = Matrix.CreateRotationX(Rotation.X) * Matrix.CreateRotationY(rotation.Y);
             Vector3 vect = Vector3.Forward;
             Vector3 moveVect;
             moveVect = Vector3.Transform(vect, rotMat);
@@ -324,7 +324,7 @@ namespace Managers
         public static void MoveBack(float distance)
         {
             // Rotate the vector by the value specified in 'rotation'
-            Matrix rotMat = Matrix.CreateRotationY(rotation.Y) * Matrix.CreateRotationX(Rotation.X);
+            Matrix rotMat = Matrix.CreateRotationX(Rotation.X) * Matrix.CreateRotationY(rotation.Y);
             Vector3 vect = Vector3.Backward;
             Vector3 moveVect;
             moveVect = Vector3.Transform(vect, rotMat);
