@@ -67,7 +67,8 @@ namespace Stubs
             SetSeen(buttons, false);
         }
 
-        static void SetSeen(Buttons[] buttons, bool down)
+        /// <summary>Sets the buttons down or up, and waits until SDL has taken that in for the game's next update.</summary>
+        public static void SetSeen(Buttons[] buttons, bool down)
         {
             foreach (Buttons b in buttons)
                 Set(b, down);

@@ -107,15 +107,9 @@ namespace Element.Tests
 
         void Hold(Buttons[] buttons, bool down)
         {
-            foreach (Buttons b in buttons)
-                VirtualPad.Set(b, down);
-            TimeSpan? seen = null;
-            WaitFor(() =>
-            {
-                if (seen == null && buttons.All(b => GamePad.GetState(PlayerIndex.One).IsButtonDown(b) == down))
-                    seen = now;
-                return now - seen >= TimeSpan.FromMilliseconds(VirtualPad.PressMilliseconds);
-            }, "the game to see the pad's buttons");
+            VirtualPad.SetSeen(buttons, down);
+            TimeSpan seen = On(() => now);          // an update that saw them
+            WaitFor(() => now - seen >= TimeSpan.FromMilliseconds(VirtualPad.PressMilliseconds), "the game's time to pass");
         }
 
         /// <summary>The screen of that type if it is the active one, else null.</summary>
