@@ -147,7 +147,7 @@ namespace Microsoft.Xna.Framework.Net
 
         readonly NetworkSessionType type;
         readonly int maxGamers;
-        readonly bool isHost;
+        bool isHost;
         internal readonly List<NetworkSession> Machines;      // every machine's view, shared
         internal readonly NetworkMachine Machine;
         readonly List<NetworkGamer> allGamers = new List<NetworkGamer>();
@@ -191,6 +191,15 @@ namespace Microsoft.Xna.Framework.Net
                 return;
             SessionState = NetworkSessionState.Ended;
             Hosted.Remove(this);
+            // with host migration the next machine hosts the session, which goes on
+            bool migrates = isHost && AllowHostMigration && Machines.Count > 0;
+            if (migrates)
+            {
+                Machines[0].isHost = true;
+                Machines[0].AllowHostMigration = true;
+                Machines[0].AllowJoinInProgress = AllowJoinInProgress;
+                Hosted.Add(Machines[0]);
+            }
             foreach (NetworkSession view in Machines)
             {
                 foreach (NetworkGamer gamer in view.allGamers.Where(g => g.Real.Session == this).ToList())
@@ -198,7 +207,7 @@ namespace Microsoft.Xna.Framework.Net
                     view.allGamers.Remove(gamer);
                     view.pending.Enqueue(() => view.GamerLeft?.Invoke(view, new GamerLeftEventArgs(gamer)));
                 }
-                if (isHost)
+                if (isHost && !migrates)
                 {
                     if (view.SessionState == NetworkSessionState.Playing)
                         view.pending.Enqueue(() => view.GameEnded?.Invoke(view, new GameEndedEventArgs()));
@@ -218,24 +227,30 @@ namespace Microsoft.Xna.Framework.Net
             return session;
         }
 
-        /// <summary>The open sessions of that type hosted here that have room.</summary>
+        /// <summary>The sessions of that type hosted here that have room, in the lobby or letting gamers join in progress.</summary>
         public static AvailableNetworkSessionCollection Find(NetworkSessionType sessionType, int maxLocalGamers,
             object searchProperties)
         {
             return new AvailableNetworkSessionCollection(Hosted
-                .Where(h => h.type == sessionType && h.Machines.Count < h.maxGamers)
+                .Where(h => h.type == sessionType && h.Machines.Count < h.maxGamers
+                    && (h.SessionState == NetworkSessionState.Lobby || h.AllowJoinInProgress))
                 .Select(h => new AvailableNetworkSession(h)).ToList());
         }
 
         public static NetworkSession Join(AvailableNetworkSession availableSession)
         {
             NetworkSession host = availableSession.Host;
-            if (host.SessionState == NetworkSessionState.Ended || host.Machines.Count >= host.maxGamers)
+            if (host.SessionState == NetworkSessionState.Ended || host.Machines.Count >= host.maxGamers
+                || (host.SessionState == NetworkSessionState.Playing && !host.AllowJoinInProgress))
                 throw new InvalidOperationException("The session is no longer available.");
             return new NetworkSession(host.type, host.maxGamers, host.Machines, host.SessionState);
         }
 
         public bool IsHost { get { return isHost; } }
+
+        public bool AllowHostMigration { get; set; }
+
+        public bool AllowJoinInProgress { get; set; }
 
         public bool IsEveryoneReady { get { return allGamers.All(g => g.IsReady); } }
 

@@ -40,6 +40,9 @@ namespace Element.Tests
 
         Thread gameThread;
         TimeSpan now;       // the game's time at its latest update
+
+        /// <summary>The game's time at its latest update.</summary>
+        public TimeSpan Now { get { return On(() => now); } }
         volatile int draws;
 
         /// <summary>Counts the frames: a frame's draw follows its updates, and SDL's poll comes before them.</summary>

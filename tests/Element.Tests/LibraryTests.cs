@@ -28,6 +28,8 @@ namespace Element.Tests
             public override void Dispose() { Log.Add("dispose " + tag); }
         }
 
+        class Middle : Probe { public Middle() : base("middle", false, true) { } }
+
         class TestMenu : Menu
         {
             public readonly List<string> Selected = new List<string>();
@@ -129,7 +131,21 @@ namespace Element.Tests
                     ScreenManager.AddScreen(e);
                     ScreenManager.RemoveAll();
                     Assert.Empty(Driver.Find<Screen>());
+
+                    // going back to a type stops at the nearest screen of that type
+                    Probe root = new Probe("root", false, true);
+                    Middle middle = new Middle { PreviousScreen = root };
+                    Probe top = new Probe("top", true, true) { PreviousScreen = middle };
+                    new Screen[] { root, middle, top }.ToList().ForEach(ScreenManager.AddScreen);
+                    top.GoBackTo(typeof(Middle));
+                    Assert.True(middle.IsActive && !root.IsActive);
+                    Assert.Equal(new Screen[] { root, middle }, Driver.Find<Screen>());
+
+                    // a screen may remove them all from its own update
+                    top = new Probe("top", true, true) { OnUpdate = ScreenManager.RemoveAll };
+                    ScreenManager.AddScreen(top);
                 });
+                d.WaitFor(() => !Driver.Find<Screen>().Any(), "the screens removed from an update");
             });
         }
 

@@ -149,6 +149,7 @@ namespace Element.Tests
             NetworkManager.Update();
             Assert.Equal(1, started);
             Assert.Equal(0, joined + unregistered);
+            Assert.Empty(NetworkSession.Find(NetworkSessionType.SystemLink, 1, null));     // no joining in progress
 
             // once started, the game can't start again
             Assert.False(NetworkManager.StartGame());
@@ -188,8 +189,34 @@ namespace Element.Tests
             NetworkManager.GetSessionList(NetworkSessionType.SystemLink, 1);
             Assert.True(NetworkManager.JoinSession(NetworkManager.GetSessionList(NetworkSessionType.SystemLink, 1)[0], null));
             other.Dispose();
+            NetworkManager.GetWriter().Write((byte)9);
             NetworkManager.SendPacket();
             Assert.Null(NetworkManager.LocalPlayer);
+
+            // without a session too, and the next session's packets carry nothing of theirs
+            NetworkManager.GetWriter().Write((byte)9);
+            NetworkManager.SendPacket();
+            Assert.Null(NetworkManager.GetGamerByName("Player 1"));
+            Assert.False(NetworkManager.KickPlayer(other.LocalGamers[0]));
+            other = HostAndJoin();
+            NetworkManager.GetWriter().Write((byte)1);
+            NetworkManager.SendPacket();
+            NetworkGamer sender;
+            Assert.Equal(1, other.LocalGamers[0].ReceiveData(new PacketReader(), out sender));
+        }
+
+        [Fact]
+        public void ASessionMayLetGamersJoinInProgressAndPassOnItsHost()
+        {
+            Assert.True(NetworkManager.StartSession(NetworkManager.NST_SYSTEMLINK, 1, 4, 0, true, true));
+            NetworkSession other = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1, null)[0]);
+            others.Add(other);
+            Assert.True(NetworkManager.StartGame());
+            others.Add(NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1, null)[0]));
+            NetworkManager.ShutdownNetwork();
+            Assert.True(other.IsHost);
+            Assert.Equal(NetworkSessionState.Playing, other.SessionState);
+            Assert.Single(NetworkSession.Find(NetworkSessionType.SystemLink, 1, null));
         }
     }
 }

@@ -262,6 +262,19 @@ namespace Element.Tests
                 Call(g, "AIMovePiece");
                 Assert.Equal(0, tiles[(int)p.PlayerPos[0].X, (int)p.PlayerPos[0].Y] % 2);
                 Assert.True(p.Moves >= 0 && p.Moves < 4);
+
+                // two tokens whose nearest safe square is the same one don't both land on it
+                g = NewGame();
+                tiles = Get<int[,]>(g, "GameTiles");
+                foreach (Point h in new[] { new Point(0, 0), new Point(0, 1), new Point(0, 2), new Point(2, 0), new Point(2, 1), new Point(2, 2), new Point(3, 0), new Point(4, 0) })
+                    tiles[h.X, h.Y] = 1;
+                p = GameGlobals.Players[2];
+                p.PlayerPos[0] = new Vector2(0, 0);
+                p.PlayerPos[1] = new Vector2(2, 0);
+                p.Moves = 2;
+                Set(g, "CurrentPlayer", 2);
+                Call(g, "AIMovePiece");
+                Assert.NotEqual(p.PlayerPos[0], p.PlayerPos[1]);
             }));
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -28,6 +29,13 @@ namespace Element.Tests
                 Assert.NotNull(d.Active<LogoScreen>());
                 d.WaitFor(() => d.Active<StartScreen>() != null, "Press Start");
                 Assert.Null(d.Active<LogoScreen>());
+                Assert.True(d.Now >= TimeSpan.FromSeconds(4.9), "the logo fades evenly over its 5 s: " + d.Now);
+
+                // Press Start fades evenly over its 3 s too
+                TimeSpan pressed = d.Now;
+                d.Press(Buttons.Start);
+                d.WaitFor(() => d.Active<StartScreen>() == null, "the menu");
+                Assert.True(d.Now - pressed >= TimeSpan.FromSeconds(2.9), "Press Start faded in " + (d.Now - pressed));
             });
         }
 

@@ -237,6 +237,13 @@ namespace Managers
 
         public static void RemoveAll()
         {
+            // In update, remove them all in update instead, as RemoveScreen does
+            if (InUpdate)
+            {
+                ToRemove.AddRange(Screens);
+                return;
+            }
+
             Screens.Clear();
         }
 

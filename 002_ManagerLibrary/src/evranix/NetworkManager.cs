@@ -58,6 +58,9 @@ namespace Managers {
         }
 
         public static NetworkGamer GetGamerByName(string name) {
+            if (networkSession == null) {
+                return null;
+            }
             foreach (NetworkGamer gamer in networkSession.AllGamers) {
                 if (gamer.Gamertag == name) {
                     return gamer;
@@ -95,6 +98,8 @@ namespace Managers {
             }
             try {
                 networkSession = NetworkSession.Create(type, maxLocal, maxGamers, privateSlots, null);
+                networkSession.AllowHostMigration = AllowMigration;
+                networkSession.AllowJoinInProgress = AllowInProgress;
             }
             catch (Exception exception) {
                 lastException = exception;
@@ -135,7 +140,7 @@ namespace Managers {
         }
 
         public static bool KickPlayer(NetworkGamer gamer) {
-            if (gamer == null) {
+            if ((gamer == null) || (networkSession == null)) {
                 return false;
             }
             foreach (NetworkGamer gamer2 in networkSession.RemoteGamers) {
@@ -211,9 +216,13 @@ namespace Managers {
         }
 
         public static void SendPacket(SendDataOptions options = SendDataOptions.InOrder | SendDataOptions.Reliable, NetworkGamer gamer = null) {
-            if (networkSession.SessionState == NetworkSessionState.Ended) {
+            if (networkSession == null) {
+                packetWriter.BaseStream.SetLength(0);
+            }
+            else if (networkSession.SessionState == NetworkSessionState.Ended) {
                 networkSession.Dispose();
                 networkSession = null;
+                packetWriter.BaseStream.SetLength(0);
             }
             else if (gamer != null) {
                 networkSession.LocalGamers[0].SendData(packetWriter, options, gamer);

@@ -30,7 +30,7 @@ namespace Element
         {
             get
             {
-                return showmilliseconds / 100 * OpacityPercent;
+                return showmilliseconds;
             }
             set
             {

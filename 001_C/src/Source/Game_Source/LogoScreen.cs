@@ -14,7 +14,7 @@ namespace Element
         {
             get
             {
-                return (showmilliseconds / 100.0f) * OpacityPercent;
+                return showmilliseconds;
             }
             set
             {

@@ -417,15 +417,17 @@ namespace Element
             {
                 List<List<Value>> OnHazardMoves = new List<List<Value>>();
 
-                for (int i = 0; i < OnHazard.Count; i++)
-                {
-                    Visited.Clear();
-                    OnHazardMoves.Add(FindComplexSafeMoves(OnHazard[i], steps, 0));
-                }
-
                 bool flag = true;
                 while (flag && steps > 0 && OnHazard.Count > 0)
                 {
+                    // Find the moves anew, around the tokens already moved
+                    OnHazardMoves.Clear();
+                    for (int i = 0; i < OnHazard.Count; i++)
+                    {
+                        Visited.Clear();
+                        OnHazardMoves.Add(FindComplexSafeMoves(OnHazard[i], steps, 0));
+                    }
+
                     flag = false;
                     int min = steps + 1;
                     int pos = -1;

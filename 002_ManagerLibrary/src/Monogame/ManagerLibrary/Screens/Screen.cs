@@ -82,6 +82,8 @@ namespace Managers
 				return;
 			if (ScreenType.GetMember("IsActive").Length == 0)
 				return;
+			if (GetType() == ScreenType)
+				return;
 
 			if (PreviousScreen != null)
 			{
