@@ -40,10 +40,10 @@ namespace Element.Tests
 
         Thread gameThread;
         TimeSpan now;       // the game's time at its latest update
+        volatile int draws;
 
         /// <summary>The game's time at its latest update.</summary>
         public TimeSpan Now { get { return On(() => now); } }
-        volatile int draws;
 
         /// <summary>Counts the frames: a frame's draw follows its updates, and SDL's poll comes before them.</summary>
         public override void Draw(GameTime gameTime)
@@ -111,7 +111,7 @@ namespace Element.Tests
         void Hold(Buttons[] buttons, bool down)
         {
             VirtualPad.SetSeen(buttons, down);
-            TimeSpan seen = On(() => now);          // an update that saw them
+            TimeSpan seen = Now;                    // an update that saw them
             WaitFor(() => now - seen >= TimeSpan.FromMilliseconds(VirtualPad.PressMilliseconds), "the game's time to pass");
         }
 

@@ -455,7 +455,6 @@ namespace Element
                             }
                             GameGlobals.Players[CurrentPlayer].Moves -= OnHazardMoves[pos][0].weight;
                             OnHazard.RemoveAt(pos);
-                            OnHazardMoves.RemoveAt(pos);
                         }
                     }
                 }
