@@ -84,31 +84,31 @@ namespace Element
 
             switch (GameState)
             {
-                case GameScreen.STATE_INIT:
+                case GameScreen.STATE_BEGINGAME:
                     AShowTools = true;
                     break;
-                case GameScreen.STATE_MOVE:
+                case GameScreen.STATE_PLAYERTURN:
                     AShowTools = true;
                     ATool = "Select";
                     BTool = "End Turn";
                     break;
-                case GameScreen.STATE_VERIFY:
-                case GameScreen.STATE_NEXT:
+                case GameScreen.STATE_ENDPLAYERTURN:
+                case GameScreen.STATE_ENDTURN:
                     AShowTools = true;
                     break;
-                case GameScreen.STATE_COLLECT_START:
-                case 5:
-                case 6:
-                case 7:
+                case GameScreen.STATE_PLACEEARTH:
+                case GameScreen.STATE_PLACEWATER:
+                case GameScreen.STATE_PLACEFIRE:
+                case GameScreen.STATE_PLACEAIR:
                     AShowTools = false;
                     ATool = "Place Token";
                     break;
-                case GameScreen.STATE_COLLECT_PLACE:
+                case GameScreen.STATE_PLAYERMOVE:
                     AShowTools = true; 
                     ATool = "Complete Move";
                     BTool = "Cancel Move";
                     break;
-                case GameScreen.STATE_ONGAMEOVER:
+                case GameScreen.STATE_ENDGAME:
                     Joined = true;
                     if (Type == PLAYER_AI)
                     {
@@ -173,7 +173,7 @@ namespace Element
                     sb.Draw(PictureManager.GetPicture("Controller"), InfoPos + new Vector2(59, 280), Color.White);
                 }
             }
-            if (Type == PLAYER_HUMAN || (GameState == GameScreen.STATE_ONGAMEOVER))
+            if (Type == PLAYER_HUMAN || (GameState == GameScreen.STATE_ENDGAME))
             {
                 if ((ATool != null && Joined == true) || (ATool != null && MyTurn))
                 {
@@ -186,7 +186,7 @@ namespace Element
                     sb.DrawString(GameGlobals.fnt, BTool, InfoPos + new Vector2(40, 220), Color.White);
                 }
             }
-            if (GameState != GameScreen.STATE_ONGAMEOVER)
+            if (GameState != GameScreen.STATE_ENDGAME)
             {
                 for (var a = 0; a < 4; a++)
                 {

@@ -30,13 +30,6 @@ namespace Element
         public const int STATE_BEGINGAME = 100;
         public const int STATE_SKIPFRAME = 101;
         public const int STATE_SELECTPLAYERS = 200;
-        public const int STATE_INIT = STATE_BEGINGAME;
-        public const int STATE_MOVE = STATE_PLAYERTURN;
-        public const int STATE_VERIFY = STATE_ENDPLAYERTURN;
-        public const int STATE_NEXT = STATE_ENDTURN;
-        public const int STATE_COLLECT_START = STATE_PLACEEARTH;
-        public const int STATE_COLLECT_PLACE = STATE_PLAYERMOVE;
-        public const int STATE_ONGAMEOVER = STATE_ENDGAME;
 
         int[] Weights = {
                             3, 3, 3, 3, 3, 3,

@@ -81,7 +81,7 @@ namespace Element
 
             for (var ctr = 0; ctr < 4; ctr++)
             {
-                GameGlobals.Players[ctr].DrawInfo(spriteBatch, GameScreen.STATE_ONGAMEOVER);
+                GameGlobals.Players[ctr].DrawInfo(spriteBatch, GameScreen.STATE_ENDGAME);
             }
 
             spriteBatch.End();
