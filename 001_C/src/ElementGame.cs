@@ -111,7 +111,7 @@ namespace Element
             }
             else
             {
-                for (PlayerIndex PI = 0; (int)PI <= 3; PI++)
+                for (PlayerIndex PI = 0; PI <= PlayerIndex.Four; PI++)
                     GamePad.SetVibration(PI, 0, 0);
             }
             try

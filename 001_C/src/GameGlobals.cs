@@ -75,7 +75,7 @@ namespace Element
         public static void MsgBox(string Message, Managers.Screen Parent)
         {
             ClassMessageBox MessageBox = new ClassMessageBox(new Rectangle(200, 200, 300, 300), Message, Color.Yellow,
-                Color.Brown, 1, Parent, null, null);
+                Color.Brown, ClassMessageBox.MB_OK, Parent, null, null);
             ScreenManager.AddScreen(MessageBox);
         }
 

@@ -131,20 +131,20 @@ namespace Element
 
             if (AShowTools)
             {
-				GameGlobals.Tiles.DrawImage(sb, 8, InfoPos + new Vector2(TempX, TempY));
+				GameGlobals.Tiles.DrawImage(sb, (int)GameTile.EarthElement, InfoPos + new Vector2(TempX, TempY));
 				sb.DrawString(GameGlobals.fnt, Earth.ToString(), InfoPos + new Vector2(TempX + 60, TempY + 35 - (YOffset / 2)), Color.Yellow);
 
 				TempY += 40;
-				GameGlobals.Tiles.DrawImage(sb, 9, InfoPos + new Vector2(TempX, TempY));
+				GameGlobals.Tiles.DrawImage(sb, (int)GameTile.WaterElement, InfoPos + new Vector2(TempX, TempY));
                 sb.DrawString(GameGlobals.fnt, Water.ToString(), InfoPos + new Vector2(TempX + 60, TempY + 35 - (YOffset / 2)), Color.Yellow);
 
                 TempY -= 40;
                 TempX += 120;
-				GameGlobals.Tiles.DrawImage(sb, 10, InfoPos + new Vector2(TempX, TempY));
+				GameGlobals.Tiles.DrawImage(sb, (int)GameTile.FireElement, InfoPos + new Vector2(TempX, TempY));
                 sb.DrawString(GameGlobals.fnt, Fire.ToString(), InfoPos + new Vector2(TempX + 60, TempY + 35 - (YOffset / 2)), Color.Yellow);
 
                 TempY += 40;
-				GameGlobals.Tiles.DrawImage(sb, 11, InfoPos + new Vector2(TempX, TempY));
+				GameGlobals.Tiles.DrawImage(sb, (int)GameTile.WindElement, InfoPos + new Vector2(TempX, TempY));
                 sb.DrawString(GameGlobals.fnt, Air.ToString(), InfoPos + new Vector2(TempX + 60, TempY + 35 - (YOffset / 2)), Color.Yellow);
 
                 TempY += 60;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-#region using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -11,7 +10,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Managers;
 using Microsoft.Xna.Framework.Input.Touch;
-#endregion
 
 namespace Element
 {
@@ -166,7 +164,7 @@ namespace Element
                     inputManager.GPPressed(Buttons.Start))
             {
                 new ClassMessageBox(new Rectangle(490, 170, 300, 300), "Would you like to end this game?", Color.Black,
-                    Color.LightBlue, 12, this, EndGameCallback);
+                    Color.LightBlue, ClassMessageBox.MB_YESNO, this, EndGameCallback);
                 return;
             }
 
@@ -287,7 +285,7 @@ namespace Element
                         {
                             LastInput = gameTime.TotalGameTime.TotalMilliseconds;
                             new ClassMessageBox(new Rectangle(490, 220, 300, 200), "You still have moves remaining.  Are you sure?",
-                                Color.Black, GameGlobals.Players[CurrentPlayer].PieceColor, 3, this, EndPlayerTurn);
+                                Color.Black, GameGlobals.Players[CurrentPlayer].PieceColor, ClassMessageBox.MB_OKCANCEL, this, EndPlayerTurn);
                             return;
                         }
                     }
@@ -649,7 +647,7 @@ namespace Element
                         if (GameGlobals.Tutorial)
                         {
                             new ClassMessageBox(new Rectangle(440, 210, 400, 200), "Each player will take a turn placing a token in Water."
-                                , Color.Black, Color.LightBlue, 1, this, null);
+                                , Color.Black, Color.LightBlue, ClassMessageBox.MB_OK, this, null);
                         }
                         MinX = 5;
                         MinY = 0;
@@ -666,7 +664,7 @@ namespace Element
                         if (GameGlobals.Tutorial)
                         {
                             new ClassMessageBox(new Rectangle(440, 210, 400, 200), "Each player will take a turn placing a token in Fire."
-                                , Color.Black, Color.LightBlue, 1, this, null);
+                                , Color.Black, Color.LightBlue, ClassMessageBox.MB_OK, this, null);
                         }
                         MinX = 0;
                         MinY = 5;
@@ -683,7 +681,7 @@ namespace Element
                         if (GameGlobals.Tutorial)
                         {
                             new ClassMessageBox(new Rectangle(440, 210, 400, 200), "Each player will take a turn placing a token in Air."
-                                , Color.Black, Color.LightBlue, 1, this, null);
+                                , Color.Black, Color.LightBlue, ClassMessageBox.MB_OK, this, null);
                         }
                         MinX = 5;
                         MinY = 5;
@@ -1048,7 +1046,7 @@ namespace Element
             if (GameGlobals.Tutorial)
             {
                 new ClassMessageBox(new Rectangle(440, 210, 400, 200), "Each player will take a turn placing a token in Earth."
-                    , Color.Black, Color.LightBlue, 1, this, null);
+                    , Color.Black, Color.LightBlue, ClassMessageBox.MB_OK, this, null);
             }
             MinX = 0;
             MinY = 0;
@@ -1145,7 +1143,7 @@ namespace Element
                 str += String.Format("{0}: {1} Points\n", score.Name.Substring(0, score.Name.Length > 20 ? 20 : score.Name.Length), score.theScore);
             }
             new ClassMessageBox(new Rectangle(490, 210, 300, 300), str, Color.White, Color.DarkGray,
-                1, this, GoPrevious);
+                ClassMessageBox.MB_OK, this, GoPrevious);
         }
 
         // Returns true if the end is triggered
@@ -1216,7 +1214,7 @@ namespace Element
                 {
                     Tutorials[1] = true;
                     new ClassMessageBox(new Rectangle(330, 200, 610, 400), "Some players just left tokens on a hazard space at the end of the turn.  They have been removed from play, and they were unable to collect the element from the space.\n\nAdditionally, if this happens to you, your controller will vibrate, and you will notice a decrease in the number of tokens in your information box."
-                                , Color.Black, Color.LightBlue, 1, this, null);
+                                , Color.Black, Color.LightBlue, ClassMessageBox.MB_OK, this, null);
                 }
             }
 
@@ -1412,7 +1410,7 @@ namespace Element
             "\n\nTo get out of the tutorial, you can press B on the first screen or A on the last. The tutorial can be turned on/off in the menu. (This is the first screen so pressing B will exit if you forgot to turn it off.)";
 
             new ClassMessageBox(new Rectangle(50, 50, 610, 420), message,
-                Color.Black, Color.LightBlue, 3, this, Tutorial2);
+                Color.Black, Color.LightBlue, ClassMessageBox.MB_OKCANCEL, this, Tutorial2);
             
         }
 
@@ -1423,7 +1421,7 @@ namespace Element
             "\n\nElement is a game about collecting elements of earth, wind, fire, and air. These elements are scattered over a board in zones. Each player is given four tokens to place one in each area to begin the game.  Please note, however, that these tokens do not have to stay in the area in which they start.";
 
             new ClassMessageBox(new Rectangle(50, 50, 610, 420), message,
-                Color.Black, Color.LightBlue, 3, this, Tutorial3, Tutorial1);
+                Color.Black, Color.LightBlue, ClassMessageBox.MB_OKCANCEL, this, Tutorial3, Tutorial1);
         }
 
         void Tutorial3()
@@ -1434,7 +1432,7 @@ namespace Element
             "\n\nYou get 6 moves after collecting 14 elements.";
 
             new ClassMessageBox(new Rectangle(50, 50, 615, 420), message,
-                Color.Black, Color.LightBlue, 3, this, Tutorial4, Tutorial2);
+                Color.Black, Color.LightBlue, ClassMessageBox.MB_OKCANCEL, this, Tutorial4, Tutorial2);
         }
 
         void Tutorial4()
@@ -1444,7 +1442,7 @@ namespace Element
             "\n\nYou collect an element by landing on the space containing it. However, elements are collected at the end of a turn, so passing through a space does not earn you the element. You also cannot collect an element from a hazard space. (More on hazard spaces next!) Collecting sets (one of each element) scores more at the end of the game. Sets do not have to be earned on the same turn to count.";
 
             new ClassMessageBox(new Rectangle(50, 50, 652, 420), message,
-                Color.Black, Color.LightBlue, 3, this, Tutorial5, Tutorial3);
+                Color.Black, Color.LightBlue, ClassMessageBox.MB_OKCANCEL, this, Tutorial5, Tutorial3);
         }
 
         void Tutorial5()
@@ -1454,7 +1452,7 @@ namespace Element
             "\n\nEach turn, four natural disasters occur. These are signified by a change in the space and an icon that is displayed in the center of the hazard zone. Elements cannot be collected in a hazard zone and any piece that is left on a hazard space at the end of the turn will be destroyed and removed from play. There is no way to get it back.";
 
             new ClassMessageBox(new Rectangle(50, 50, 630, 420), message,
-                Color.Black, Color.LightBlue, 3, this, Tutorial6, Tutorial4);
+                Color.Black, Color.LightBlue, ClassMessageBox.MB_OKCANCEL, this, Tutorial6, Tutorial4);
         }
 
         void Tutorial6()
@@ -1464,7 +1462,7 @@ namespace Element
             "\n\nThe player that begins each turn rotates in order to provide fairer play. The first turn is selected randomly. For each turn after that, the player who went second will go first, and the one who went first will go last. Play continues to rotate in this manner until the game is over. Any player who has lost all tokens is obviously skipped.";
 
             new ClassMessageBox(new Rectangle(50, 50, 610, 420), message,
-                Color.Black, Color.LightBlue, 3, this, Tutorial7, Tutorial5);
+                Color.Black, Color.LightBlue, ClassMessageBox.MB_OKCANCEL, this, Tutorial7, Tutorial5);
         }
 
         void Tutorial7()
@@ -1474,7 +1472,7 @@ namespace Element
             "\n\nThe game ends when either the last element is removed from the board or all players have lost all of their tokens. (In trial mode, the game is limited to eight turns.) At the end of the game, the scores will be tallied and displayed in place order.";
 
             new ClassMessageBox(new Rectangle(50, 50, 652, 420), message,
-                Color.Black, Color.LightBlue, 3, this, Tutorial8, Tutorial6);
+                Color.Black, Color.LightBlue, ClassMessageBox.MB_OKCANCEL, this, Tutorial8, Tutorial6);
         }
 
         void Tutorial8()
@@ -1486,7 +1484,7 @@ namespace Element
             "\n\nEnjoy!";
 
             new ClassMessageBox(new Rectangle(50, 50, 610, 420), message,
-                Color.Black, Color.LightBlue, 3, this, null, Tutorial7);
+                Color.Black, Color.LightBlue, ClassMessageBox.MB_OKCANCEL, this, null, Tutorial7);
         }
         #endregion
     }

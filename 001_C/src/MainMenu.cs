@@ -45,7 +45,7 @@ namespace Element
 
         public override void Update(GameTime gameTime)
         {
-            for (PlayerIndex P = 0; (int)P<=3; P=P+1)
+            for (PlayerIndex P = 0; P <= PlayerIndex.Four; P++)
             {
                 GamePad.SetVibration(P, 0, 0);
             }
@@ -119,7 +119,7 @@ namespace Element
                     ScreenManager.AddScreen(sc);
                     break;
                 case "Credits":
-                    ClassMessageBox Credits = new ClassMessageBox(new Rectangle(240, 110, 800, 500), "", Color.Black, Color.LightBlue, 1, this,null,null);
+                    ClassMessageBox Credits = new ClassMessageBox(new Rectangle(240, 110, 800, 500), "", Color.Black, Color.LightBlue, ClassMessageBox.MB_OK, this,null,null);
                     Credits.AddMessage("Credits", new Vector2(400 - (int)GameGlobals.fnt.MeasureString("Credits").X, 0), Color.Yellow);
                     Credits.AddMessage("Programming by Sam Porter", new Vector2(0, Credits.GetNextY() + 20), Color.Yellow);
                     Credits.AddMessage("Twitter: @BluefieldPlay", new Vector2(0, Credits.GetNextY() + 20), Color.Yellow);

@@ -72,7 +72,7 @@ namespace Element
             }
             if (!Fading)
             {
-                for (PlayerIndex PI = 0; (int)PI <= 3; PI++)
+                for (PlayerIndex PI = 0; PI <= PlayerIndex.Four; PI++)
                 {
                     if (ScreenManager.inputManager.GPPressed(PI, Buttons.Start) || ScreenManager.inputManager.GPPressed(PI, Buttons.A))
                     {
