@@ -135,25 +135,25 @@ namespace Element
             string[] list = Msg.Split(' ');
             int currWidth = (int)GameGlobals.fnt.MeasureString(list[0]).X;
             int idx = 0;
-            int spc2, spc = 0;
-            spc2 = (int)GameGlobals.fnt.MeasureString(" ").X;
+            int space, rWord = 0;
+            space = (int)GameGlobals.fnt.MeasureString(" ").X;
 
             while (idx < list.Length)
             {
                 sb.Append(list[idx++]);
                 if (idx < list.Length)
-                    spc = (int)GameGlobals.fnt.MeasureString(list[idx]).X;
+                    rWord = (int)GameGlobals.fnt.MeasureString(list[idx]).X;
 
-                while (idx < list.Length && currWidth + spc2 + spc < LineWidth)
+                while (idx < list.Length && currWidth + space + rWord < LineWidth)
                 {
                     sb.Append(" ");
                     sb.Append(list[idx++]);
-                    currWidth += spc2 + spc;
+                    currWidth += space + rWord;
                     if (idx < list.Length)
-                        spc = (int)GameGlobals.fnt.MeasureString(list[idx]).X;
+                        rWord = (int)GameGlobals.fnt.MeasureString(list[idx]).X;
                 }
                 AddString(sb.ToString(), LocalPos, Clr);
-                LocalPos.Y += LineHeight; sb.Length = 0; currWidth = spc;
+                LocalPos.Y += LineHeight; sb.Length = 0; currWidth = rWord;
             }
         }
 

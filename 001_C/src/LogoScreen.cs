@@ -23,7 +23,7 @@ namespace Element
             }
         }
         private float OpacityPercent = 100.0f;
-        private float showmilliseconds = 10000.0f / 1000;
+        private float showmilliseconds = 10.0f;
         private bool Fading = false;
         private Texture2D Logo;
 
@@ -68,8 +68,7 @@ namespace Element
             var spriteBatch = ScreenManager.spriteBatch;
 
             int width, height;
-            var temp = game.GraphicsDevice.Viewport;
-            width = temp.Width;
+            width = game.GraphicsDevice.Viewport.Width;
             height = game.GraphicsDevice.Viewport.Height;
 
             spriteBatch.Begin();
