@@ -6,9 +6,9 @@ namespace Managers {
     using System.IO;
 
     public static class NetworkManager {
-        private static Microsoft.Xna.Framework.Net.NetworkSession networkSession = null;
+        private static NetworkSession networkSession = null;
         private static Dictionary<byte, PacketRead> PacketReaders = new Dictionary<byte, PacketRead>();
-        private static int SessionType = -1;
+        private static int SessionType = NST_UNDETERMINED;
         private static Exception lastException = null;
         public const int NST_SYSTEMLINK = 0;
         public const int NST_UNDETERMINED = -1;
@@ -18,7 +18,7 @@ namespace Managers {
         private static int privateSlots = 0;
         private static int maxGamers = 0;
         private static int maxLocal = 0;
-        private static Microsoft.Xna.Framework.Net.AvailableNetworkSessionCollection sessionList = null;
+        private static AvailableNetworkSessionCollection sessionList = null;
 
         public delegate void GameEndedNotify(object sender, GameEndedEventArgs e);
 
@@ -81,16 +81,16 @@ namespace Managers {
             if (networkSession != null) {
                 return false;
             }
-            if ((Type != 0) && (Type != 1)) {
-                SessionType = -1;
+            if ((Type != NST_SYSTEMLINK) && (Type != NST_XBOXLIVE)) {
+                SessionType = NST_UNDETERMINED;
                 return false;
             }
             maxLocal = MaxLocal;
             maxGamers = MaxGamers;
             privateSlots = PrivateSlots;
             SessionType = Type;
-            NetworkSessionType type = new NetworkSessionType();
-            if (SessionType == 0) {
+            NetworkSessionType type;
+            if (SessionType == NST_SYSTEMLINK) {
                 type = NetworkSessionType.SystemLink;
             }
             else {
@@ -118,9 +118,8 @@ namespace Managers {
         }
 
         public static AvailableNetworkSessionCollection GetSessionList(NetworkSessionType type, int maxLocalGamers) {
-            AvailableNetworkSessionCollection sessions = NetworkSession.Find(type, maxLocalGamers, null);
-            sessionList = sessions;
-            return sessions;
+            sessionList = NetworkSession.Find(type, maxLocalGamers, null);
+            return sessionList;
         }
 
         public static bool JoinSession(int index, SignedInGamer gamer) {
@@ -143,8 +142,8 @@ namespace Managers {
             if ((gamer == null) || (networkSession == null)) {
                 return false;
             }
-            foreach (NetworkGamer gamer2 in networkSession.RemoteGamers) {
-                if ((gamer2 == gamer) && networkSession.IsHost) {
+            foreach (NetworkGamer remoteGamer in networkSession.RemoteGamers) {
+                if ((remoteGamer == gamer) && networkSession.IsHost) {
                     gamer.Machine.RemoveFromSession();
                     return true;
                 }
@@ -165,49 +164,49 @@ namespace Managers {
 
         public static void RegisterJoinNotify(JoinNotify JoinNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerJoined += new EventHandler<GamerJoinedEventArgs>(JoinNotifyFunc.Invoke);
+                networkSession.GamerJoined += JoinNotifyFunc.Invoke;
             }
         }
 
         public static void RegisterLeftNotify(LeftNotify LeftNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerLeft += new EventHandler<GamerLeftEventArgs>(LeftNotifyFunc.Invoke);
+                networkSession.GamerLeft += LeftNotifyFunc.Invoke;
             }
         }
 
         public static void RegisterGameStartNotify(GameStartedNotify StartNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameStarted += new EventHandler<GameStartedEventArgs>(StartNotifyFunc.Invoke);
+                networkSession.GameStarted += StartNotifyFunc.Invoke;
             }
         }
 
         public static void RegisterGameEndNotify(GameEndedNotify EndNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameEnded += new EventHandler<GameEndedEventArgs>(EndNotifyFunc.Invoke);
+                networkSession.GameEnded += EndNotifyFunc.Invoke;
             }
         }
 
         public static void UnRegisterJoinNotify(JoinNotify JoinNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerJoined -= new EventHandler<GamerJoinedEventArgs>(JoinNotifyFunc.Invoke);
+                networkSession.GamerJoined -= JoinNotifyFunc.Invoke;
             }
         }
 
         public static void UnRegisterLeftNotify(LeftNotify LeftNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerLeft -= new EventHandler<GamerLeftEventArgs>(LeftNotifyFunc.Invoke);
+                networkSession.GamerLeft -= LeftNotifyFunc.Invoke;
             }
         }
 
         public static void UnRegisterGameStartNotify(GameStartedNotify StartNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameStarted -= new EventHandler<GameStartedEventArgs>(StartNotifyFunc.Invoke);
+                networkSession.GameStarted -= StartNotifyFunc.Invoke;
             }
         }
 
         public static void UnRegisterGameEndNotify(GameEndedNotify EndNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameEnded -= new EventHandler<GameEndedEventArgs>(EndNotifyFunc.Invoke);
+                networkSession.GameEnded -= EndNotifyFunc.Invoke;
             }
         }
 
@@ -245,13 +244,12 @@ namespace Managers {
 
         public static void ReadPackets(LocalNetworkGamer gamer) {
             while (gamer.IsDataAvailable) {
-                NetworkGamer gamer2;
-                gamer.ReceiveData(packetReader, out gamer2);
-                if (!gamer2.IsLocal && (gamer == networkSession.LocalGamers[0])) {
-                    byte d = packetReader.ReadByte();
-                    if (PacketReaders.ContainsKey(d)) {
-                        PacketRead read = PacketReaders[d];
-                        read(packetReader, gamer2);
+                NetworkGamer sender;
+                gamer.ReceiveData(packetReader, out sender);
+                if (!sender.IsLocal && (gamer == networkSession.LocalGamers[0])) {
+                    byte packetId = packetReader.ReadByte();
+                    if (PacketReaders.ContainsKey(packetId)) {
+                        PacketReaders[packetId](packetReader, sender);
                     }
                 }
             }
