@@ -163,10 +163,10 @@ namespace Managers
             get
             {
                 Vector3 mousePointPosition = new Vector3(Pointer.Position, 0);
-                Vector3 nearPoint = new Vector3(Pointer.Position, 1);
+                Vector3 farPoint = new Vector3(Pointer.Position, 1);
 
                 Vector3 mousePoint3DPosition;
-                Vector3 nearPoint3DPosition;
+                Vector3 farPoint3DPosition;
 
                 Vector3 direction;
 
@@ -175,10 +175,10 @@ namespace Managers
                 mousePoint3DPosition = viewport.Unproject(mousePointPosition,
                     Camera.ProjMatrix, Camera.ViewMatrix, Matrix.Identity);
 
-                nearPoint3DPosition = (ScreenManager.graphManager.Viewport.Unproject(nearPoint,
-                    Camera.ProjMatrix, Camera.ViewMatrix, Matrix.Identity));
+                farPoint3DPosition = viewport.Unproject(farPoint,
+                    Camera.ProjMatrix, Camera.ViewMatrix, Matrix.Identity);
 
-                direction = nearPoint3DPosition - mousePoint3DPosition;
+                direction = farPoint3DPosition - mousePoint3DPosition;
 
                 return new Ray(mousePoint3DPosition, direction);
             }

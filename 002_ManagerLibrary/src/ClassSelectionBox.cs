@@ -155,27 +155,27 @@ namespace Managers
             
             int length = (int)font.MeasureString(Words[0]).X;
             int i = 0;
-            int length2 = 0;
-            int temp = (int)font.MeasureString(" ").X;
+            int rWord = 0;
+            int space = (int)font.MeasureString(" ").X;
 
             while( i < Words.Length )
             {
                 sb.Append(Words[i++]);
                 if (i < Words.Length)
                 {
-                    length2 = (int)font.MeasureString(Words[i]).X;
-                    while (i < Words.Length && length + temp + length2 < LineWidth)
+                    rWord = (int)font.MeasureString(Words[i]).X;
+                    while (i < Words.Length && length + space + rWord < LineWidth)
                     {
                         sb.Append(" ");
                         sb.Append(Words[i++]);
-                        length += temp + length2;
+                        length += space + rWord;
                         if (i < Words.Length)
-                            length2 = (int)font.MeasureString(Words[i]).X;
+                            rWord = (int)font.MeasureString(Words[i]).X;
                     }
                 }
                 AddString(sb.ToString());
                 sb.Length = 0;
-                length = length2;
+                length = rWord;
             }
 
         }

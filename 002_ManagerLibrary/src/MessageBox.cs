@@ -230,11 +230,11 @@ namespace Managers
 
             if (Msg.Contains("\n"))
             {
-                string[] temp = Msg.Split(new char[] { '\n' });
+                string[] lines = Msg.Split(new char[] { '\n' });
                 int k;
 
-                for (k = 0; k < temp.Length; k++)
-                    AddSplitMessage(temp[k], LocalPos, Clr);
+                for (k = 0; k < lines.Length; k++)
+                    AddSplitMessage(lines[k], LocalPos, Clr);
 
                 return;
             }
@@ -388,7 +388,7 @@ namespace Managers
         /// <param name="gameTime">gameTime Params</param>
         public override void Update(GameTime gameTime)
         {
-            bool speak = false;
+            bool buttonPressed = false;
             Callback FunctionPointer = null;
 
             // Make sure we're still active
@@ -403,19 +403,19 @@ namespace Managers
             // Check for button A
             if (AButtonPos != Vector2.Zero && InpManager.GPPressed(Buttons.A))
             {
-                speak = true;
+                buttonPressed = true;
                 FunctionPointer = APressed;
             }
 
             // Check for button B
             else if (BButtonPos != Vector2.Zero && InpManager.GPPressed(Buttons.B))
             {
-                speak = true;
+                buttonPressed = true;
                 FunctionPointer = BPressed;
             }
 
             // If we need to do stuff, do it
-            if (speak)
+            if (buttonPressed)
             {
                 GoPrevious();
                 if (FunctionPointer != null)

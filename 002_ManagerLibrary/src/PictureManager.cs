@@ -71,16 +71,16 @@ namespace Managers
         public static bool AddPicture(string ContentName, string Name)
         {
             // Load the Picture
-            Texture2D snd = content.Load<Texture2D>(ContentName);
+            Texture2D picture = content.Load<Texture2D>(ContentName);
 
-            if (snd == null)
+            if (picture == null)
                 return false;
 
             // Add the file with the name to the dictionary
             if (pictures.ContainsKey(Name))
                 pictures.Remove(Name);
 
-            pictures.Add(Name, snd);
+            pictures.Add(Name, picture);
 
             // Yay, we did it without exceptions!
             return true;

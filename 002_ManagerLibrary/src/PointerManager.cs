@@ -65,8 +65,7 @@ namespace Managers
         {
             PointerData P = new PointerData();
             P.HotSpot = HotSpot;
-            Microsoft.Xna.Framework.Graphics.Texture2D tmpTexture = ScreenManager.game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(ResourceName);
-            P.Image = tmpTexture;
+            P.Image = ScreenManager.game.Content.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(ResourceName);
             Pointers.Add(PointerName, P);                
         }
     }
