@@ -52,17 +52,17 @@ namespace Element
                     SoundManager.PlaySound("No");
                     return;
                 }
-                var GameScreen = new GameScreen();
-                GameScreen.Initialize();
-                GameScreen.PreviousScreen = PreviousScreen;
-                GameScreen.IsActive = true;
-                GameScreen.DrawScreen = true;
+                var gameScreen = new GameScreen();
+                gameScreen.Initialize();
+                gameScreen.PreviousScreen = PreviousScreen;
+                gameScreen.IsActive = true;
+                gameScreen.DrawScreen = true;
 
                 IsActive = false;
                 DrawScreen = false;
                 
                 ScreenManager.RemoveScreen(this);
-                ScreenManager.AddScreen(GameScreen);
+                ScreenManager.AddScreen(gameScreen);
             }
         }
 

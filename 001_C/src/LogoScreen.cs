@@ -44,8 +44,8 @@ namespace Element
             {
                 return;
             }
-            var viewport = ScreenManager.graphManager.Viewport.TitleSafeArea;
-            Managers.MusicManager.NotifyPosition = new Vector2(640, viewport.Bottom - 40);
+            var safeArea = ScreenManager.graphManager.Viewport.TitleSafeArea;
+            Managers.MusicManager.NotifyPosition = new Vector2(640, safeArea.Bottom - 40);
 
             if (Fading)
             {
@@ -53,11 +53,11 @@ namespace Element
                 if (OpacityPercent <= 0)
                 {
                     ScreenManager.RemoveScreen(this);
-                    var tempscreen = new StartScreen();
-                    tempscreen.Initialize();
-                    tempscreen.DrawScreen = true;
-                    tempscreen.IsActive = true;
-                    ScreenManager.AddScreen(tempscreen);
+                    var startScreen = new StartScreen();
+                    startScreen.Initialize();
+                    startScreen.DrawScreen = true;
+                    startScreen.IsActive = true;
+                    ScreenManager.AddScreen(startScreen);
                 }
             }
         }
