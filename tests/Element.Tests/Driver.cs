@@ -99,20 +99,21 @@ namespace Element.Tests
         }
 
         /// <summary>
-        /// Presses the buttons together and lets them go, each until the game has run a whole update that
-        /// saw it and 150 ms of the game's time have passed (the board takes an input each 250 ms).
+        /// Presses the buttons together and lets them go: down until the game has run an update after one
+        /// that saw them, up until 250 ms of the game's time have passed. The board takes an input each
+        /// 250 ms and repeats a direction held that long, so a press neither repeats nor falls in that delay.
         /// </summary>
         public void Press(params Buttons[] buttons)
         {
-            Hold(buttons, true);
-            Hold(buttons, false);
+            Hold(buttons, true, TimeSpan.Zero);
+            Hold(buttons, false, TimeSpan.FromMilliseconds(250));
         }
 
-        void Hold(Buttons[] buttons, bool down)
+        void Hold(Buttons[] buttons, bool down, TimeSpan atLeast)
         {
             VirtualPad.SetSeen(buttons, down);
             TimeSpan seen = Now;                    // an update that saw them
-            WaitFor(() => now - seen >= TimeSpan.FromMilliseconds(VirtualPad.PressMilliseconds), "the game's time to pass");
+            WaitFor(() => now > seen && now - seen >= atLeast, "the game's time to pass");
         }
 
         /// <summary>The screen of that type if it is the active one, else null.</summary>
