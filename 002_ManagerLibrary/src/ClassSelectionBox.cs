@@ -119,7 +119,7 @@ namespace Managers
             LeftRectInner = new Rectangle(Pos.X - 5, Pos.Y, 5, Pos.Height);
             RightRectInner = new Rectangle(Pos.X + Pos.Width, Pos.Y, 5, Pos.Height);
 
-            NumDisplayed = (InnerRect.Height / LineHeight) - 1;
+            NumDisplayed = (InnerRect.Height / LineHeight) - 2;
 
             //Button display coordinates
             Vector2 v = new Vector2(MidRect.Width / 4, 0);
@@ -200,6 +200,7 @@ namespace Managers
 
             ColData.Clear();
             ReturnIndices.Clear();
+            SelectedIndex = -1;
             HeaderStrings = Headers;
             ColAlign = Alignments;
 

@@ -191,7 +191,8 @@ namespace Managers
             titleFnt = game.Content.Load<SpriteFont>(TitleFontName);
 
             Items = new List<MenuItem>();
-            
+            selectButton = -1;
+            cancelButton = -1;
         }
 
         /// <summary>

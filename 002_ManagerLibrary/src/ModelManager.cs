@@ -50,8 +50,6 @@ namespace Managers
         /// <param name="Position">position to draw model</param>
         public static void DrawModel(string ModelName, Vector3 Position)
         {
-            BoundingSphere ModelSphere = new BoundingSphere(Position,0.01f);
-            if(Camera.ViewFrustum.Contains(ModelSphere) == ContainmentType.Disjoint) { return; }
             if (!Models.ContainsKey(ModelName)) { return; }
             ModelData m = Models[ModelName];
 
@@ -61,6 +59,8 @@ namespace Managers
             m.model.CopyAbsoluteBoneTransformsTo(m.matrices);
             foreach (ModelMesh mesh in m.model.Meshes)
             {
+                BoundingSphere ModelSphere = mesh.BoundingSphere.Transform(m.matrices[mesh.ParentBone.Index] * WorldMatrix);
+                if(Camera.ViewFrustum.Contains(ModelSphere) == ContainmentType.Disjoint) { continue; }
                 foreach (BasicEffect be in mesh.Effects)
                 {
                     be.LightingEnabled = false;

@@ -127,6 +127,9 @@ namespace Managers {
         }
 
         public static bool JoinSession(AvailableNetworkSession session, SignedInGamer gamer) {
+            if (networkSession != null) {
+                return false;
+            }
             try {
                 networkSession = NetworkSession.Join(session);
             }
@@ -164,49 +167,49 @@ namespace Managers {
 
         public static void RegisterJoinNotify(JoinNotify JoinNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerJoined += JoinNotifyFunc.Invoke;
+                networkSession.GamerJoined += JoinNotifyFunc.Method.CreateDelegate<EventHandler<GamerJoinedEventArgs>>(JoinNotifyFunc.Target);
             }
         }
 
         public static void RegisterLeftNotify(LeftNotify LeftNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerLeft += LeftNotifyFunc.Invoke;
+                networkSession.GamerLeft += LeftNotifyFunc.Method.CreateDelegate<EventHandler<GamerLeftEventArgs>>(LeftNotifyFunc.Target);
             }
         }
 
         public static void RegisterGameStartNotify(GameStartedNotify StartNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameStarted += StartNotifyFunc.Invoke;
+                networkSession.GameStarted += StartNotifyFunc.Method.CreateDelegate<EventHandler<GameStartedEventArgs>>(StartNotifyFunc.Target);
             }
         }
 
         public static void RegisterGameEndNotify(GameEndedNotify EndNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameEnded += EndNotifyFunc.Invoke;
+                networkSession.GameEnded += EndNotifyFunc.Method.CreateDelegate<EventHandler<GameEndedEventArgs>>(EndNotifyFunc.Target);
             }
         }
 
         public static void UnRegisterJoinNotify(JoinNotify JoinNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerJoined -= JoinNotifyFunc.Invoke;
+                networkSession.GamerJoined -= JoinNotifyFunc.Method.CreateDelegate<EventHandler<GamerJoinedEventArgs>>(JoinNotifyFunc.Target);
             }
         }
 
         public static void UnRegisterLeftNotify(LeftNotify LeftNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerLeft -= LeftNotifyFunc.Invoke;
+                networkSession.GamerLeft -= LeftNotifyFunc.Method.CreateDelegate<EventHandler<GamerLeftEventArgs>>(LeftNotifyFunc.Target);
             }
         }
 
         public static void UnRegisterGameStartNotify(GameStartedNotify StartNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameStarted -= StartNotifyFunc.Invoke;
+                networkSession.GameStarted -= StartNotifyFunc.Method.CreateDelegate<EventHandler<GameStartedEventArgs>>(StartNotifyFunc.Target);
             }
         }
 
         public static void UnRegisterGameEndNotify(GameEndedNotify EndNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameEnded -= EndNotifyFunc.Invoke;
+                networkSession.GameEnded -= EndNotifyFunc.Method.CreateDelegate<EventHandler<GameEndedEventArgs>>(EndNotifyFunc.Target);
             }
         }
 

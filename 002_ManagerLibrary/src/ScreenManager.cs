@@ -307,7 +307,7 @@ namespace Managers
                 if (s.GetType() == ScreenType)
                     return s;
 
-            return Screens.Last<Screen>();
+            return null;
         }
     }
 }

@@ -59,9 +59,11 @@ namespace Managers
 
             // Add the file with the name to the dictionary
             if (!Sounds.ContainsKey(name))
+            {
                 Sounds.Add(name, inst);
-            if (!SoundsInt.ContainsKey(Sounds.Count)) // AUTOMATICALLY ADDS STUFF TO THE DICTIONARY BASED ON THE #
-                SoundsInt.Add(Sounds.Count, inst);
+                if (!SoundsInt.ContainsKey(Sounds.Count)) // AUTOMATICALLY ADDS STUFF TO THE DICTIONARY BASED ON THE #
+                    SoundsInt.Add(Sounds.Count, inst);
+            }
         }
         public static void AddSound(string file, int Num, string name, float Volume)
         {
@@ -72,9 +74,11 @@ namespace Managers
 
             // Add the file with the name to the dictionary
             if (!Sounds.ContainsKey(name))
+            {
                 Sounds.Add(name, inst);
-            if (!SoundsInt.ContainsKey(Num))
-                SoundsInt.Add(Num, inst);
+                if (!SoundsInt.ContainsKey(Num))
+                    SoundsInt.Add(Num, inst);
+            }
         }
 
         /// <summary>
