@@ -120,7 +120,7 @@ namespace Element
                     break;
                 case "Credits":
                     ClassMessageBox Credits = new ClassMessageBox(new Rectangle(240, 110, 800, 500), "", Color.Black, Color.LightBlue, ClassMessageBox.MB_OK, this,null,null);
-                    Credits.AddMessage("Credits", new Vector2(400 - (int)GameGlobals.fnt.MeasureString("Credits").X, 0), Color.Yellow);
+                    Credits.AddMessage("Credits", new Vector2(400 - (int)GameGlobals.fnt.MeasureString("Credits").X / 2, 0), Color.Yellow);
                     Credits.AddMessage("Programming by Sam Porter", new Vector2(0, Credits.GetNextY() + 20), Color.Yellow);
                     Credits.AddMessage("Twitter: @BluefieldPlay", new Vector2(0, Credits.GetNextY() + 20), Color.Yellow);
                     Credits.AddMessage("Homepage: http://www.bluefield.example", new Vector2(0, Credits.GetNextY() + 20), Color.Yellow);

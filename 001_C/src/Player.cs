@@ -118,11 +118,16 @@ namespace Element
             if ((psd != null) && (Managers.ScreenManager.game.Components.Contains(psd)))
             {
                 Managers.ScreenManager.game.Components.Remove(psd);
-                psd.DeviceSelectorCanceled -= (s, e) => { e.Response = SaveDeviceEventResponse.Force; };
-                psd.DeviceDisconnected -= (s, e) => { e.Response = SaveDeviceEventResponse.Force; };
+                psd.DeviceSelectorCanceled -= ForceResponse;
+                psd.DeviceDisconnected -= ForceResponse;
             }
             psd = null;
             name.Length = 0;
+        }
+
+        static void ForceResponse(object sender, SaveDeviceEventArgs e)
+        {
+            e.Response = SaveDeviceEventResponse.Force;
         }
 
         public static void Initialize()
