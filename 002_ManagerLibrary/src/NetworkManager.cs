@@ -165,51 +165,56 @@ namespace Managers {
             return true;
         }
 
+        // The event handler for a notify's own method, so that one made anew from the same method is equal to it.
+        private static EventHandler<T> Handler<T>(Delegate NotifyFunc) {
+            return NotifyFunc.Method.CreateDelegate<EventHandler<T>>(NotifyFunc.Target);
+        }
+
         public static void RegisterJoinNotify(JoinNotify JoinNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerJoined += JoinNotifyFunc.Method.CreateDelegate<EventHandler<GamerJoinedEventArgs>>(JoinNotifyFunc.Target);
+                networkSession.GamerJoined += Handler<GamerJoinedEventArgs>(JoinNotifyFunc);
             }
         }
 
         public static void RegisterLeftNotify(LeftNotify LeftNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerLeft += LeftNotifyFunc.Method.CreateDelegate<EventHandler<GamerLeftEventArgs>>(LeftNotifyFunc.Target);
+                networkSession.GamerLeft += Handler<GamerLeftEventArgs>(LeftNotifyFunc);
             }
         }
 
         public static void RegisterGameStartNotify(GameStartedNotify StartNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameStarted += StartNotifyFunc.Method.CreateDelegate<EventHandler<GameStartedEventArgs>>(StartNotifyFunc.Target);
+                networkSession.GameStarted += Handler<GameStartedEventArgs>(StartNotifyFunc);
             }
         }
 
         public static void RegisterGameEndNotify(GameEndedNotify EndNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameEnded += EndNotifyFunc.Method.CreateDelegate<EventHandler<GameEndedEventArgs>>(EndNotifyFunc.Target);
+                networkSession.GameEnded += Handler<GameEndedEventArgs>(EndNotifyFunc);
             }
         }
 
         public static void UnRegisterJoinNotify(JoinNotify JoinNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerJoined -= JoinNotifyFunc.Method.CreateDelegate<EventHandler<GamerJoinedEventArgs>>(JoinNotifyFunc.Target);
+                networkSession.GamerJoined -= Handler<GamerJoinedEventArgs>(JoinNotifyFunc);
             }
         }
 
         public static void UnRegisterLeftNotify(LeftNotify LeftNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GamerLeft -= LeftNotifyFunc.Method.CreateDelegate<EventHandler<GamerLeftEventArgs>>(LeftNotifyFunc.Target);
+                networkSession.GamerLeft -= Handler<GamerLeftEventArgs>(LeftNotifyFunc);
             }
         }
 
         public static void UnRegisterGameStartNotify(GameStartedNotify StartNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameStarted -= StartNotifyFunc.Method.CreateDelegate<EventHandler<GameStartedEventArgs>>(StartNotifyFunc.Target);
+                networkSession.GameStarted -= Handler<GameStartedEventArgs>(StartNotifyFunc);
             }
         }
 
         public static void UnRegisterGameEndNotify(GameEndedNotify EndNotifyFunc) {
             if (networkSession != null) {
-                networkSession.GameEnded -= EndNotifyFunc.Method.CreateDelegate<EventHandler<GameEndedEventArgs>>(EndNotifyFunc.Target);
+                networkSession.GameEnded -= Handler<GameEndedEventArgs>(EndNotifyFunc);
             }
         }
 
